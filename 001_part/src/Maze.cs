@@ -98,7 +98,7 @@ public class Maze : Dungeon
 		}
 
 		MazeScreen screen = ((GameObject)ScreenHelper.Instance.GetScreen("Panel-Maze")).GetComponent<MazeScreen>();
-		MazeRoomsHelper mazeHelper = screen.mazes.Find(X => X.mazeName == name);
+		MazeRoomsHelper mazeHelper = screen.mazes.Find(X => X.mazeName == CurrentLevelName());
 
 		// NEW MAZE ENTERED
 		if (GameManager.Instance.questsCompleted.Contains(questTillActive) || GameManager.Instance.currentQuest == null || !CheckCurrenQuestLine())

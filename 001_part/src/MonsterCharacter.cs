@@ -62,9 +62,9 @@ public class MonsterCharacter : Character {
 			}
 		}
 		
-		// Zero total aggro, including when every player is dead or under cover, returns position 0
-		// and leaves the caller to step to a valid player.
-		if (sum == 0) {
+		// Zero total aggro returns position 0 and leaves the caller to step to a valid player. When
+		// cover counts, the loop below first checks whether everyone is under cover.
+		if (sum == 0 && considerUnderCover == false) {
 			return 0;
 		} else {
 			if (GameManager.Instance.players.Values.Count == 0) {
@@ -86,7 +86,6 @@ public class MonsterCharacter : Character {
 							indexReturn = kc.Value.position;
 							break;
 						}
-						counterPlayersUnderCover++;
 					} else {
 						counterPlayersUnderCover++;
 					}

@@ -607,7 +607,7 @@ namespace PopsApi
                     if (mode == "rb")
                         stream = File.Open(filename, FileMode.Open, FileAccess.Read);
                     else if (mode == "wb")
-                        stream = File.Open(filename, FileMode.OpenOrCreate, FileAccess.Write);
+                        stream = File.Open(filename, FileMode.Create, FileAccess.Write);
                     else if (mode == "rwb")
                         stream = File.Open(filename, FileMode.OpenOrCreate, FileAccess.ReadWrite);
                     else if (mode == "wb+")

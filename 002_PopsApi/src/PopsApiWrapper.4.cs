@@ -20,7 +20,7 @@ namespace PopsApi
 		/// Native code calls this static entry point, so MonoPInvokeCallback marks it for
 		/// ahead-of-time compiled Mono builds. The only link back to the managed request is taskId.
 		/// </summary>
-		[MonoPInvokeCallback(typeof(_FileStorageListNotifyCallback))]
+		[MonoPInvokeCallback(typeof(FileStorageListCallback))]
 		static private void FileStorageListCallbackImpl(IntPtr ctx, IntPtr taskId, IntPtr entries, Int32 nEntries)
 		{
 			// Removes the pending request that the Begin call registered under taskId. Each taskId
@@ -71,7 +71,7 @@ namespace PopsApi
 			return EndGenericAsyncCall<LegalDocument>(res);
 		}
 
-		[MonoPInvokeCallback( typeof( _LegalGetDocumentCallback ) )]
+		[MonoPInvokeCallback( typeof( LegalGetDocumentCallback ) )]
 		static private void LegalGetDocumentImpl(IntPtr ctx, IntPtr taskId, ref POPS_SLegalGetDocumentResult result)
 		{
 			PopsApiAsyncResult res = (PopsApiAsyncResult) PopTask(taskId);
@@ -114,7 +114,7 @@ namespace PopsApi
 			return EndGenericAsyncCall<ICollection<LegalDocumentListEntry>>(res);
 		}
 
-		[MonoPInvokeCallback( typeof( _LegalGetDocumentsListCallback ) )]
+		[MonoPInvokeCallback( typeof( LegalGetDocumentsListCallback ) )]
 		static private void LegalGetDocumentsListImpl(IntPtr ctx, IntPtr taskId, ref POPS_SLegalGetDocumentsListResult result)
 		{
 			PopsApiAsyncResult res = (PopsApiAsyncResult) PopTask(taskId);
@@ -174,7 +174,7 @@ namespace PopsApi
 			return EndGenericAsyncCall<ICollection<string>>(res);
 		}
 
-		[MonoPInvokeCallback( typeof( _LegalGetViewedCallback ) )]
+		[MonoPInvokeCallback( typeof( LegalGetViewedCallback ) )]
 		static private void LegalGetViewedImpl(IntPtr ctx, IntPtr taskId, ref POPS_SLegalGetViewedResult result)
 		{
 			PopsApiAsyncResult res = (PopsApiAsyncResult) PopTask(taskId);
@@ -227,7 +227,7 @@ namespace PopsApi
 			return EndGenericAsyncCall<bool>(res);
 		}
 
-		[MonoPInvokeCallback( typeof( _LegalSetViewedCallback ) )]
+		[MonoPInvokeCallback( typeof( LegalSetViewedCallback ) )]
 		static private void LegalSetViewedImpl(IntPtr ctx, IntPtr taskId, ref POPS_SLegalSetViewedResult result)
 		{
 			PopsApiAsyncResult res = (PopsApiAsyncResult) PopTask(taskId);
@@ -297,7 +297,7 @@ namespace PopsApi
 			return EndGenericAsyncCall<ModsCountResult>(res);
 		}
 
-		[MonoPInvokeCallback( typeof( _ModsCountCallback ) )]
+		[MonoPInvokeCallback( typeof( ModsCountCallback ) )]
 		static private void ModsCountCallbackImpl(IntPtr ctx, IntPtr taskId, ref POPS_SModsCountResult result)
 		{
 			PopsApiAsyncResult res = (PopsApiAsyncResult) PopTask(taskId);
@@ -431,7 +431,7 @@ namespace PopsApi
 			return EndGenericAsyncCall<List<ModsSearchEntry>>(res);
 		}
 
-		[MonoPInvokeCallback( typeof( _ModsSearchCallback ) )]
+		[MonoPInvokeCallback( typeof( ModsSearchCallback ) )]
 		static private void ModsSearchCallbackImpl(IntPtr ctx, IntPtr taskId, ref POPS_SModsSearchResult result)
 		{
 			PopsApiAsyncResult res = (PopsApiAsyncResult) PopTask(taskId);
@@ -561,7 +561,7 @@ namespace PopsApi
 			return EndGenericAsyncCall<ModsDetail>(res);
 		}
 
-		[MonoPInvokeCallback(typeof(_ModsGetDetailsCallback))]
+		[MonoPInvokeCallback(typeof(ModsGetDetailsCallback))]
 		static private void ModsGetDetailsCallbackImpl(IntPtr ctx, IntPtr taskId, ref POPS_SModsGetDetailsResult result)
 		{
 			PopsApiAsyncResult res = (PopsApiAsyncResult) PopTask(taskId);
@@ -642,7 +642,7 @@ namespace PopsApi
 			return EndGenericAsyncCall<List<ModsGetInstalledEntry>>(res);
 		}
 
-		[MonoPInvokeCallback(typeof(_ModsGetInstalledCallback))]
+		[MonoPInvokeCallback(typeof(ModsGetInstalledCallback))]
 		static private void ModsGetInstalledCallbackImpl(IntPtr ctx, IntPtr taskId, ref POPS_SModsGetInstalledResult result)
 		{
 			PopsApiAsyncResult res = (PopsApiAsyncResult) PopTask(taskId);
@@ -674,7 +674,7 @@ namespace PopsApi
 			return EndGenericAsyncCall<int>(res);
 		}
 
-		[MonoPInvokeCallback(typeof(_ModsGetUserRatingCallback))]
+		[MonoPInvokeCallback(typeof(ModsGetUserRatingCallback))]
 		static private void ModsGetUserRatingCallbackImpl(IntPtr ctx, IntPtr taskId, ref POPS_SModsGetUserRatingResult result)
 		{
 			PopsApiAsyncResult res = (PopsApiAsyncResult) PopTask(taskId);
@@ -717,7 +717,7 @@ namespace PopsApi
 			return EndGenericAsyncCall<bool>(res);
 		}
 
-		[MonoPInvokeCallback(typeof(_ModsReportCallback))]
+		[MonoPInvokeCallback(typeof(ModsReportCallback))]
 		static private void ModsReportCallbackImpl(IntPtr ctx, IntPtr taskId, ref POPS_SModsReportResult result)
 		{
 			PopsApiAsyncResult res = (PopsApiAsyncResult) PopTask(taskId);
@@ -754,7 +754,7 @@ namespace PopsApi
 			return EndGenericAsyncCall<int>(res);
 		}
 
-		[MonoPInvokeCallback(typeof(_ModsUpdateUserRatingCallback))]
+		[MonoPInvokeCallback(typeof(ModsUpdateUserRatingCallback))]
 		static private void ModsUpdateUserRatingCallbackImpl(IntPtr ctx, IntPtr taskId, ref POPS_SModsUpdateUserRatingResult result)
 		{
 			PopsApiAsyncResult res = (PopsApiAsyncResult) PopTask(taskId);
@@ -786,7 +786,7 @@ namespace PopsApi
 			return EndGenericAsyncCall<bool>(res);
 		}
 
-		[MonoPInvokeCallback(typeof(_DownloadFileCallback))]
+		[MonoPInvokeCallback(typeof(DownloadFileCallback))]
 		static private void DownloadFileCallbackImpl(IntPtr ctx, IntPtr taskId, ref POPS_SDownloadFileResult result)
 		{
 			PopsApiAsyncResult res = (PopsApiAsyncResult) PopTask(taskId);
@@ -818,7 +818,7 @@ namespace PopsApi
 			return EndGenericAsyncCall<ModsGetContentPath>(res);
 		}
 
-		[MonoPInvokeCallback(typeof(_ModsGetContentPathCallback))]
+		[MonoPInvokeCallback(typeof(ModsGetContentPathCallback))]
 		static private void ModsGetContentPathCallbackImpl(IntPtr ctx, IntPtr taskId, ref POPS_SModsGetContentPathResult result)
 		{
 			PopsApiAsyncResult res = (PopsApiAsyncResult) PopTask(taskId);

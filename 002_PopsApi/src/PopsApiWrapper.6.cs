@@ -418,7 +418,7 @@ namespace PopsApi
       // before SetCompleted runs.
       timedItem.StartTime = DateTime.Parse(toConvert._pStartTime);
       timedItem.ExpirationTime = DateTime.Parse(toConvert._pExpirationTime);
-      timedItem.Timestamp = DateTime.Parse(toConvert._pExpirationTime);
+      timedItem.Timestamp = DateTime.Parse(toConvert._pTimestamp);
       return timedItem;
     }
 

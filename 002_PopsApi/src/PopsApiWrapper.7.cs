@@ -158,6 +158,14 @@ namespace PopsApi
                 new SocialJoinRoomCallback(SocialJoinRoomCallbackImpl);
             _SocialLeaveRoomCallback =
                 new SocialLeaveRoomCallback(SocialLeaveRoomCallbackImpl);
+            _SocialListenStatusCallback =
+                new SocialListenStatusCallback(SocialListenStatusCallbackWrapper);
+            _SocialListenMessagesCallback =
+                new SocialListenMessagesCallback(SocialListenMessagesCallbackWrapper);
+            _SocialListenPresenceCallback =
+                new SocialListenPresenceCallback(SocialListenPresenceCallbackWrapper);
+            _SocialListenFriendListUpdatesCallback =
+                new SocialListenFriendListUpdatesCallback(SocialListenFriendListUpdatesCallbackWrapper);
             _FileOpenCallback =
                 new FileOpen(FileOpenImpl);
             _FileReadCallback =
@@ -477,7 +485,7 @@ namespace PopsApi
         public void SocialListenStatus(SocialListenStatusCallbackDelegate callback)
         {
             IntPtr callbackId = SocialListenStatusCallbacks.Push(callback);
-            POPS_SocialListenStatus(ctx, callbackId, new SocialListenStatusCallback(SocialListenStatusCallbackWrapper));
+            POPS_SocialListenStatus(ctx, callbackId, _SocialListenStatusCallback);
         }
         
         // SocialAddFriend
@@ -828,7 +836,7 @@ namespace PopsApi
         public void SocialListenMessages(SocialListenMessagesCallbackDelegate callback)
         {
             IntPtr callbackId = SocialListenMessagesCallbacks.Push(callback);
-            POPS_SocialListenMessages(ctx, callbackId, new SocialListenMessagesCallback(SocialListenMessagesCallbackWrapper));
+            POPS_SocialListenMessages(ctx, callbackId, _SocialListenMessagesCallback);
         }
     }
 }

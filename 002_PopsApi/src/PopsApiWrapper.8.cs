@@ -695,7 +695,7 @@ namespace PopsApi
 			// The pushed delegate stays registered in the static manager so it remains reachable
 			// while native code may still call back with this id.
 			IntPtr listenPresenceContext = SocialListenPresenceCallbacks.Push(callback); ;
-			POPS_SocialListenPresence(this.ctx, listenPresenceContext, SocialListenPresenceCallbackWrapper);
+			POPS_SocialListenPresence(this.ctx, listenPresenceContext, _SocialListenPresenceCallback);
 		}
 
 		public void SocialSetPresence(SocialPresenceAvailability availability)
@@ -712,7 +712,7 @@ namespace PopsApi
 		{
 			// Registers first so the id is valid before native code can invoke the wrapper.
 			IntPtr listenFriendListUpdatesContext = SocialListenFriendListUpdatesCallbacks.Push(callback);;
-			POPS_SocialListenFriendListUpdates(this.ctx, listenFriendListUpdatesContext, SocialListenFriendListUpdatesCallbackWrapper);
+			POPS_SocialListenFriendListUpdates(this.ctx, listenFriendListUpdatesContext, _SocialListenFriendListUpdatesCallback);
 		}
 
 		public void SocialSendMessageToRoom(string message, string roomName)

@@ -131,6 +131,10 @@ namespace PopsApi
 		private SocialGetFriendsListCallback _SocialGetFriendsListCallback;
 		private SocialJoinRoomCallback _SocialJoinRoomCallback;
 		private SocialLeaveRoomCallback _SocialLeaveRoomCallback;
+		private SocialListenStatusCallback _SocialListenStatusCallback;
+		private SocialListenMessagesCallback _SocialListenMessagesCallback;
+		private SocialListenPresenceCallback _SocialListenPresenceCallback;
+		private SocialListenFriendListUpdatesCallback _SocialListenFriendListUpdatesCallback;
 		/// <summary>
 		/// File IO hooks are handed to native code through POPS_SetFileIO and may be called for as
 		/// long as the context lives, so these fields must stay set until shutdown.
@@ -500,10 +504,6 @@ namespace PopsApi
 		[DllImport(POPS_API_DLL, CallingConvention = CallingConvention.Cdecl)]
 		private static extern void POPS_SocialSetXMPPLogLevel(IntPtr ctx, SocialXMPPLogLevel eLogLevel);
 
-		/// <summary>
-		/// This listener's delegate type has no matching field above, so whoever calls it has to
-		/// keep the delegate alive themselves. The same holds for the other Listen imports.
-		/// </summary>
 		[DllImport(POPS_API_DLL, CallingConvention = CallingConvention.Cdecl)]
 		private static extern void POPS_SocialListenStatus(IntPtr ctx, IntPtr userData, SocialListenStatusCallback callback);
 

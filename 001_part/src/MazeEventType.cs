@@ -1,0 +1,8 @@
+public enum MazeEventType
+{
+	Teleport,
+	MazeEvent,
+	EndRoom,
+	Battle,
+	Trap
+}

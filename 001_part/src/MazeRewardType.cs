@@ -1,0 +1,7 @@
+public enum MazeRewardType
+{
+	XP,
+	Gold,
+	Item,
+	Heal
+}

@@ -1,0 +1,6 @@
+public enum PlaceMusic
+{
+	ClosedPlaces,
+	OpenPlaces,
+	Village
+}
