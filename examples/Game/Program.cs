@@ -16,8 +16,6 @@ static class Program
 	static bool targetTapped;
 	static bool cutscene;
 
-	static readonly string[] sounds = { "effect_attack", "effect_gaingold", "effect-bosslaugh", "music_village", "music_open-places", "music_battle" };
-
 	static void Main()
 	{
 		Engine.RegisterLevel("Main", Scene.Build);
@@ -65,15 +63,6 @@ static class Program
 			Say("The party arrives in " + GameLibrary.Instance.GetCurrentPlace().placeName + ".");
 		}
 
-		foreach (string sound in sounds)
-		{
-			GameObject audio = GameObject.Find(sound);
-			if (audio != null && seen.Add(audio))
-			{
-				Say("(sound " + sound + ")");
-			}
-		}
-
 		foreach (AlertWindow alert in ScreenHelper.Instance.GetComponentsInChildren<AlertWindow>())
 		{
 			Say("Alert \"" + alert.title.text + "\": " + alert.text.text + " The player taps OK.");
@@ -83,7 +72,7 @@ static class Program
 		{
 			if (label.name.StartsWith("Panel-ChatBaloon") && seen.Add(label.gameObject))
 			{
-				Say("Chat (" + label.name.Replace("Panel-ChatBaloon", "").Replace("(Clone)", "") + "): " + label.text);
+				Say("Chat: " + label.text);
 			}
 		}
 
@@ -97,7 +86,7 @@ static class Program
 		}
 		else if (cinematics.active && GameObject.Find("effect-bosslaugh") != null)
 		{
-			Say("The player taps the cutscene away.");
+			Say("A laugh sounds; the player taps the cutscene away.");
 			cinematics.SetActiveRecursively(false);
 		}
 	}

@@ -1,6 +1,7 @@
 /* mods.c -- part of the stand-in for the native pops_api library: the mods service (publish, search,
    details, ratings, reports, installs, uploads, repository documents, downloads).
-   Published mods, ratings, installs and uploads are process-wide state under the server lock.
+   Published mods, ratings, installs and uploads are process-wide state under the server lock; uploaded
+   files are kept in <root>/mods-store/<uuid>/<kind>/<file name>.
    Repository documents are plain text files under <server-data>/mods/ (tab-separated, one record a line):
      <path>/repo.txt                 repo info:  docVersion / lastUpdated / version / sub / dep / patch lines
      <path>/manifest-<version>.txt   manifest:   name / hashType / file lines (contentPath line for download info)
