@@ -10,9 +10,15 @@ public class DrawBackground : MonoBehaviour
 
 	void Update()
 	{
+		// Before the party is anywhere there is nothing to draw.
+		if (GameManager.Instance.placeGO == null)
+		{
+			return;
+		}
+
 		Place place = GameLibrary.Instance.GetCurrentPlace();
 
-		if (place != null && place.name != lastPlace)
+		if (place.name != lastPlace)
 		{
 			lastPlace = place.name;
 			image = place.backgroundImage;

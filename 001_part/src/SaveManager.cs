@@ -21,6 +21,12 @@ public class SaveManager : MonoBehaviour
 			Crypt.Instance.setInt(key + "State", (int)quest._questState);
 			Crypt.Instance.setInt(key + "HowMany", quest.currentHowMany);
 			Crypt.Instance.setInt(key + "InitialChatOver", quest.initialChatOver ? 1 : 0);
+
+			// A delivered quest joins the completed ones that places, maps and mazes check.
+			if (quest.completed && !GameManager.Instance.questsCompleted.Contains(quest.name))
+			{
+				GameManager.Instance.questsCompleted.Add(quest.name);
+			}
 		}
 	}
 

@@ -1,82 +1,26 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using Achievements;
 using Prime31;
 using UnityEngine;
 using Xunit;
 using Random = UnityEngine.Random;
 
-// The maze (a multi-room dungeon place) played through the game's classes in a scene built in
-// code: the party enters the maze, walks from room to room with GoToRoom (as the maze map does)
-// and the engine stand-in runs the frames.
-public class MazeTests : IDisposable
+// The maze (a multi-room dungeon place) played in the scene of GameTestBase: the party enters a
+// maze built here, walks from room to room with GoToRoom (as the maze map does) and the engine
+// stand-in runs the frames.
+public class MazeTests : GameTestBase
 {
+	// Children of this inactive object serve as the maze's prefabs.
 	readonly GameObject prefabs;
-	readonly GameObject ui;
-	readonly Character hero;
-	readonly string sheet;
 
-	Maze maze { get { return GameManager.Instance.placeGO.GetComponent<Maze>(); } }
+	Maze maze { get { return Game.placeGO.GetComponent<Maze>(); } }
 
 	public MazeTests()
 	{
-		Engine.Reset();
-		Engine.PlayerPrefsPath = Path.Combine(Path.GetTempPath(), "maze-tests-prefs.txt");
-		File.Delete(Engine.PlayerPrefsPath);
-		sheet = Path.Combine(Engine.ResourcesPath, "MazeTestSheet.tsv");
-		KontagentBinding.calls.Clear();
-		AchievementService.reported.Clear();
-		AlertWindow.alertCount = 0;
-
-		// Children of this inactive object serve as prefabs.
-		prefabs = new GameObject("Prefabs");
+		prefabs = new GameObject("MazePrefabs");
 		prefabs.SetActive(false);
-
-		GameObject game = new GameObject("Game");
-		game.AddComponent<GameManager>();
-		game.AddComponent<GameLibrary>();
-		game.AddComponent<MasterManager>();
-		game.AddComponent<SaveManager>();
-		game.AddComponent<MetricsManager>();
-		game.AddComponent<ChatManager>();
-		game.AddComponent<BattleManager>();
-		MediaLibrary media = game.AddComponent<MediaLibrary>();
-		media.panelChatBaloon = Prefab("Panel-ChatBaloon").AddComponent<UILabel>().gameObject;
-		media.panelChatBaloonNPCLeft = Prefab("Panel-ChatBaloonNPCLeft").AddComponent<UILabel>().gameObject;
-		media.panelChatBaloonNPCRight = Prefab("Panel-ChatBaloonNPCRight").AddComponent<UILabel>().gameObject;
-		AlertWindow alert = Prefab("Panel-Alert").AddComponent<AlertWindow>();
-		alert.title = alert.gameObject.AddComponent<UILabel>();
-		alert.text = alert.gameObject.AddComponent<UILabel>();
-		media.panelAlert = alert.gameObject;
-		QuestionWindow question = Prefab("Panel-Question").AddComponent<QuestionWindow>();
-		question.title = question.gameObject.AddComponent<UILabel>();
-		question.text = question.gameObject.AddComponent<UILabel>();
-		media.panelQuestion = question.gameObject;
-
-		ui = new GameObject("UI");
-		ui.AddComponent<ScreenHelper>();
-		Panel("Panel-Maze").AddComponent<MazeScreen>();
-		Panel("Panel-Victory").AddComponent<VictoryScreen>();
-		Panel("Panel-DungeonFoundKey");
-		Panel("Panel-DungeonRandom").AddComponent<DungeonRandomScreen>();
-		Panel("Panel-DungeonTreasure").AddComponent<DungeonTreasureScreen>();
-		Panel("Panel-Enchanter").AddComponent<EnchanterScreen>();
-		Panel("Panel-RollDice").AddComponent<UILabel>();
-
-		GameLibrary.Instance.dicPlace["Town"] = Prefab("Town").AddComponent<Place>();
-
-		hero = new GameObject("Hero").AddComponent<Character>();
-		hero.maxHP = 100;
-		hero.hp = hero.hpTarget = 50;
-		GameManager.Instance.players[0] = hero;
-	}
-
-	public void Dispose()
-	{
-		Engine.Reset();
-		File.Delete(Engine.PlayerPrefsPath);
-		File.Delete(sheet);
+		AchievementService.reported.Clear();
 	}
 
 	GameObject Prefab(string name)
@@ -86,17 +30,10 @@ public class MazeTests : IDisposable
 		return go;
 	}
 
-	GameObject Panel(string name)
+	// An alert or question window open on the UI root.
+	static T Window<T>()
 	{
-		GameObject go = new GameObject(name);
-		go.transform.parent = ui.transform;
-		go.SetActive(false);
-		return go;
-	}
-
-	T Screen<T>(string panel)
-	{
-		return ScreenHelper.Instance.GetScreen(panel).GetComponent<T>();
+		return ScreenHelper.Instance.gameObject.GetComponentInChildren<T>();
 	}
 
 	static DungeonRoom Room(bool entrance = false, string boss = "", params int[] near)
@@ -122,7 +59,7 @@ public class MazeTests : IDisposable
 		m.mazeName = name;
 		m.sheetName = "MazeTestSheet";
 		m.questTillActive = "MazeQuest";
-		m.nearbyPlaces.Add("Town");
+		m.nearbyPlaces.Add("Village");
 		m.level = 5;
 		for (int i = 0; i < events.Length; i++)
 		{
@@ -139,7 +76,7 @@ public class MazeTests : IDisposable
 		return m;
 	}
 
-	Character Monster(string name, bool dead = true)
+	Character Creature(string name, bool dead = true)
 	{
 		Character monster = Prefab(name).AddComponent<Character>();
 		monster.charName = name;
@@ -156,30 +93,21 @@ public class MazeTests : IDisposable
 	}
 
 	// The current quest is the maze's questTillActive, so the maze saves and places its events.
-	void FollowQuestLine()
+	static void FollowQuestLine()
 	{
-		Quest quest = new GameObject("MazeQuest").AddComponent<Quest>();
-		quest.questType = QuestType.Travel;
-		Campaign campaign = new GameObject("Campaign").AddComponent<Campaign>();
-		campaign.Quests = new List<Quest> { quest };
-		GameManager.Instance.currentCampaign = campaign;
-		GameManager.Instance.currentQuest = quest;
+		Game.currentCampaign = Campaign;
+		Game.currentQuest = NewQuest("MazeQuest", QuestType.Travel, "", "");
 	}
 
-	void WriteSheet(params string[] rows)
+	void MazeSheet(params string[] rows)
 	{
-		File.WriteAllText(sheet, "KEY\tEN\tAA\tAB\tAS\n" + string.Join("\n", rows) + "\n");
-	}
-
-	static void Until(Func<bool> done)
-	{
-		Assert.True(Engine.RunUntil(done, 50000));
+		Sheet("MazeTestSheet", "KEY\tEN\tAA\tAB\tAS\n" + string.Join("\n", rows) + "\n");
 	}
 
 	// Enters the place and waits until the first room is resolved.
 	void Enter(string place)
 	{
-		GameManager.Instance.place = place;
+		Game.place = place;
 		Engine.Run(60);
 		Until(() => MasterManager.Instance._isAvailable);
 	}
@@ -245,16 +173,19 @@ public class MazeTests : IDisposable
 		NewMaze("Crypt", new[] { Room(true, "", 1), Room(false, "", 0) }, Event(MazeEventType.MazeEvent));
 		Enter("Crypt");
 		Go(1);
+		Assert.Equal("Crypt", PlayerPrefs.GetString("0Maze"));
+		Assert.Equal(1, PlayerPrefs.GetInt("0MazeCryptCurrentRoom"));
+		Assert.Equal(9, PlayerPrefs.GetInt("0MazeCryptRoom1Type"));
 		maze.Exit();
-		Assert.Equal("Town", GameLibrary.Instance.GetCurrentPlace().name);
-		Assert.Equal("Town", Crypt.Instance.getString("0Place", ""));
+		Assert.Equal("Village", GameLibrary.Instance.GetCurrentPlace().name);
+		Assert.Equal("Village", Crypt.Instance.getString("0Place", ""));
 
 		Enter("Crypt");
 		Assert.Equal(1, maze.roomIndex);
 		Assert.Equal(9, maze.rooms[1].roomType);
 		Assert.Equal(new[] { 0, 1 }, maze.visitedRooms);
 
-		GameManager.Instance.currentQuest = new GameObject("OtherQuest").AddComponent<Quest>();
+		Game.currentQuest = new GameObject("OtherQuest").AddComponent<Quest>();
 		maze.Exit();
 		Enter("Crypt");
 		Assert.Equal(0, maze.roomIndex);
@@ -265,20 +196,18 @@ public class MazeTests : IDisposable
 	}
 
 	[Fact]
-	public void SaveMazeWritesTheKeysThatClearMazeSaveDataDeletes()
+	public void ClearMazeSaveDataDeletesTheSavedLevelsOfAMultiLevelMaze()
 	{
 		FollowQuestLine();
-		NewMaze("Crypt", new[] { Room(true, "", 1), Room(false, "", 0) }, Event(MazeEventType.MazeEvent));
-		Enter("Crypt");
+		Maze lower = Level("Tower1", new[] { Room(true, "", 1), Room(false, "", 0) }, Event(MazeEventType.MazeEvent));
+		NewMaze("Tower", new DungeonRoom[0]).levels = new List<Maze> { lower, Level("Tower2", new[] { Room(true) }) };
+		Enter("Tower");
 		Go(1);
-
-		Assert.Equal("Crypt", PlayerPrefs.GetString("0Maze"));
-		Assert.Equal(1, PlayerPrefs.GetInt("0MazeCryptCurrentRoom"));
-		Assert.Equal(8, PlayerPrefs.GetInt("0MazeCryptRoom0Type"));
-		Assert.Equal(9, PlayerPrefs.GetInt("0MazeCryptRoom1Type"));
+		string[] keys = { "0Maze", "0MazeTower1CurrentRoom", "0MazeTower1Room0Type", "0MazeTower1Room1Type" };
+		Assert.All(keys, key => Assert.True(PlayerPrefs.HasKey(key)));
 
 		maze.ClearMazeSaveData();
-		Assert.Equal("", File.ReadAllText(Engine.PlayerPrefsPath));
+		Assert.All(keys, key => Assert.False(PlayerPrefs.HasKey(key)));
 	}
 
 	[Fact]
@@ -297,41 +226,41 @@ public class MazeTests : IDisposable
 	[Fact]
 	public void RandomRoomsFollowTheRoll()
 	{
-		Monster("Goblin");
+		Creature("Rat");
 		Item relic = Relic();
 		Maze cave = NewMaze("Cave", new[] { Room(true), Room(), Room(), Room(), Room(), Room() });
-		cave.monsters.Add("Goblin");
+		cave.monsters.Add("Rat");
 		cave.uniqueItems.Add(relic);
 		Enter("Cave");
 
 		SeedFor(() => Random.Range(1, 21) <= 4);
 		Go(1);
 		Assert.Equal(1, maze.rooms[1].roomType);
-		Assert.InRange(hero.hpTarget, 50 - 14, 50 - 5);
+		Assert.InRange(Warrior.hpTarget, 60 - 14, 60 - 5);
 
 		SeedFor(() => Random.Range(1, 21) is int roll && roll >= 5 && roll <= 15 && Random.Range(0, 1) == 0 && Random.Range(0f, 1f) <= 0.99f);
 		Go(2);
 		Assert.Equal(2, maze.rooms[2].roomType);
-		Assert.InRange(GameManager.Instance.monsterSlots.Count, 4, 6);
+		Assert.InRange(Game.monsterSlots.Count, 4, 6);
 
-		int hp = hero.hpTarget;
+		Warrior.hpTarget = 30;
 		SeedFor(() => Random.Range(1, 21) is int roll && roll >= 16 && roll <= 18);
 		Go(3);
 		Assert.Equal(3, maze.rooms[3].roomType);
-		Assert.Equal(hp + 20, hero.hpTarget);
+		Assert.Equal(42, Warrior.hpTarget);
 
 		SeedFor(() => Random.Range(1, 21) >= 19 && Random.Range(0f, 1f) is float find && find >= 0.5f && find < 0.999f);
 		Go(4);
 		Assert.Equal(4, maze.rooms[4].roomType);
-		DungeonTreasureScreen treasure = Screen<DungeonTreasureScreen>("Panel-DungeonTreasure");
+		DungeonTreasureScreen treasure = Panel("Panel-DungeonTreasure").GetComponent<DungeonTreasureScreen>();
 		Assert.True(treasure.gameObject.active);
 		Assert.InRange(treasure.gold, 5, 9);
-		Assert.Equal(treasure.gold, GameManager.Instance.gold);
+		Assert.Equal(treasure.gold, Game.gold);
 
 		SeedFor(() => Random.Range(1, 21) >= 19 && Random.Range(0f, 1f) >= 0.999f);
 		Go(5);
 		Assert.Equal(5, maze.rooms[5].roomType);
-		EnchanterScreen shop = Screen<EnchanterScreen>("Panel-Enchanter");
+		EnchanterScreen shop = Panel("Panel-Enchanter").GetComponent<EnchanterScreen>();
 		Assert.True(shop.gameObject.active);
 		Assert.Equal(new[] { relic }, shop.specialItems);
 		Assert.Contains("customEvent(UniqueSellerFound,st1=Dungeon)", KontagentBinding.calls);
@@ -345,47 +274,46 @@ public class MazeTests : IDisposable
 	[Fact]
 	public void BeatingTheBossReportsTheAchievementsAndOffersTheWayOut()
 	{
-		Monster("Lich");
-		NewMaze("Crypt", new[] { Room(true, "", 1), Room(false, "Lich", 0) });
+		Creature("Lich");
+		NewMaze("Crypt", new[] { Room(true, "", 1), Room(false, "Lich", 0), Room() });
 		Enter("Crypt");
 
 		maze.GoToRoom(1);
-		Until(() => GameObject.Find("Panel-Question(Clone)") != null);
+		Until(() => Window<QuestionWindow>() != null);
 		Assert.Equal(6, maze.rooms[1].roomType);
 		Assert.Contains("customEvent(Success,st1=Dungeon)", KontagentBinding.calls);
 		Assert.Equal(new[] { "knightspp.achievement.dungeon1", "knightspp.achievement.dungeon10", "knightspp.achievement.dungeon50" }, AchievementService.reported);
 
-		GameObject.Find("Panel-Question(Clone)").GetComponent<QuestionWindow>().Yes();
-		Assert.Equal("Town", GameLibrary.Instance.GetCurrentPlace().name);
+		Window<QuestionWindow>().Yes();
+		Assert.Equal("Village", GameLibrary.Instance.GetCurrentPlace().name);
 	}
 
 	[Fact]
 	public void DefeatsSendThePartyOutOfTheMaze()
 	{
 		FollowQuestLine();
-		Monster("Lich", false);
-		Monster("Goblin");
-		hero.isDead = true;
+		Creature("Lich", false);
+		Warrior.isDead = Mage.isDead = true;
 		NewMaze("Crypt", new[] { Room(true, "", 1), Room(false, "Lich", 0) });
 		MazeEvent battle = Event(MazeEventType.Battle);
-		battle.monsters.Add(GameLibrary.Instance.GetMonster("Goblin"));
+		battle.monsters.Add(Creature("Rat"));
 		NewMaze("Vault", new[] { Room(true, "", 1), Room(false, "", 0) }, battle);
 
 		Enter("Crypt");
 		maze.GoToRoom(1);
 		Until(() => AlertWindow.alertCount == 1);
-		Assert.Equal("Your party fell to Lich.", GameObject.Find("Panel-Alert(Clone)").GetComponent<AlertWindow>().text.text);
+		Assert.Equal("Your party fell to Lich.", Window<AlertWindow>().text.text);
 		Assert.Contains("customEvent(Failed,st1=Dungeon)", KontagentBinding.calls);
-		Assert.Equal("Town", GameLibrary.Instance.GetCurrentPlace().name);
-		GameObject.Find("Panel-Alert(Clone)").GetComponent<AlertWindow>().Close();
+		Assert.Equal("Village", GameLibrary.Instance.GetCurrentPlace().name);
+		Window<AlertWindow>().Close();
 
 		// A lost event battle leaves its room to be fought again.
 		Enter("Vault");
 		Maze vault = maze;
 		vault.GoToRoom(1);
 		Until(() => AlertWindow.alertCount == 1);
-		GameObject.Find("Panel-Alert(Clone)").GetComponent<AlertWindow>().Close();
-		Until(() => GameLibrary.Instance.GetCurrentPlace().name == "Town");
+		Window<AlertWindow>().Close();
+		Until(() => GameLibrary.Instance.GetCurrentPlace().name == "Village");
 		Assert.Equal(0, vault.rooms[1].roomType);
 	}
 
@@ -400,38 +328,39 @@ public class MazeTests : IDisposable
 			Reward(MazeEventType.MazeEvent, MazeRewardType.Item, "Relic", "2"),
 			Reward(MazeEventType.MazeEvent, MazeRewardType.Heal));
 		Enter("Crypt");
-		VictoryScreen victory = Screen<VictoryScreen>("Panel-Victory");
+		VictoryScreen victory = Panel("Panel-Victory").GetComponent<VictoryScreen>();
 
 		maze.GoToRoom(1);
 		Until(() => victory.gameObject.active);
 		Assert.Equal("50", victory.experience);
-		Assert.Equal(0, hero.experienceTarget);
+		Assert.Equal(0, Warrior.experienceTarget);
 		victory.gameObject.SetActiveRecursively(false);
 		Until(() => maze.rooms[1].roomType == 9);
-		Assert.Equal(40, hero.experienceTarget);
+		Assert.Equal(20, Warrior.experienceTarget);
 
 		maze.GoToRoom(2);
 		Until(() => victory.gameObject.active);
 		victory.gameObject.SetActiveRecursively(false);
 		Until(() => maze.rooms[2].roomType == 9);
-		Assert.Equal(30, GameManager.Instance.gold);
+		Assert.Equal(30, Game.gold);
 
 		maze.GoToRoom(3);
 		Until(() => victory.gameObject.active);
 		Assert.Equal(2, victory.items.Count);
 		victory.gameObject.SetActiveRecursively(false);
 		Until(() => maze.rooms[3].roomType == 9);
-		Assert.Equal(2, GameManager.Instance.itemStash[relic]);
+		Assert.Equal(2, Game.itemStash[relic]);
 
+		Warrior.hpTarget = 30;
 		Go(4);
-		Assert.Equal(70, hero.hpTarget);
+		Assert.Equal(42, Warrior.hpTarget);
 	}
 
 	[Fact]
 	public void EventChatsComeFromTheMazeSheet()
 	{
 		FollowQuestLine();
-		WriteSheet("Crypt_Event_3_Initial_1\tHalt!\tnpc-guard\t1\t", "Crypt_Event_3_Initial_2\tWho goes there?\t\t0\t",
+		MazeSheet("Crypt_Event_3_Initial_1\tHalt!\tnpc-guard\t1\t", "Crypt_Event_3_Initial_2\tWho goes there?\t\t0\t",
 			"Crypt_Event_3_Initial_3\tA note.\t\t2\t", "Crypt_Event_3_Initial_4\tA sign.\t\t3\t", "Crypt_Event_3_Initial_5\tBye.\t\t\t");
 		MazeEvent talk = Event(MazeEventType.MazeEvent);
 		talk.id = 3;
@@ -454,43 +383,45 @@ public class MazeTests : IDisposable
 	public void TheEndRoomFightsItsBossThenPaysAfterTheEndChat()
 	{
 		FollowQuestLine();
-		Monster("Lich");
+		Creature("Lich");
 		MazeEvent end = Reward(MazeEventType.EndRoom, MazeRewardType.Heal);
 		end.id = 7;
-		end.monsters.Add(Monster("Ghoul"));
-		WriteSheet("Crypt_Event_7_End_1\tWell fought.\t\t0\t");
+		end.monsters.Add(Creature("Ghoul"));
+		MazeSheet("Crypt_Event_7_End_1\tWell fought.\t\t0\t");
 		NewMaze("Crypt", new[] { Room(true, "", 1), Room(false, "Lich", 0) }, end);
 		Enter("Crypt");
+		Warrior.hpTarget = 30;
 
 		maze.GoToRoom(1);
 		Until(() => GameObject.Find("Panel-ChatBaloon(Clone)") != null);
-		Assert.Equal(2, GameManager.Instance.monsterSlots.Count);
+		Assert.Equal(2, Game.monsterSlots.Count);
 		Assert.Equal(10, maze.rooms[1].roomType);
-		Assert.Equal(50, hero.hpTarget);
+		Assert.Equal(30, Warrior.hpTarget);
 
 		Until(() => maze.rooms[1].roomType == 9);
-		Assert.Equal(70, hero.hpTarget);
+		Assert.Equal(42, Warrior.hpTarget);
 	}
 
 	[Fact]
 	public void BattleEventsWaitForTheAlertAndTrapEventsHurtTheParty()
 	{
 		FollowQuestLine();
-		Monster("Goblin");
-		MazeEvent battle = Event(MazeEventType.Battle, "Goblin", "3");
+		Creature("Rat");
+		MazeEvent battle = Event(MazeEventType.Battle, "Rat", "3");
 		NewMaze("Crypt", new[] { Room(true, "", 1), Room(false, "", 0, 2), Room(false, "", 1) }, battle, Event(MazeEventType.Trap));
 		Enter("Crypt");
 
 		maze.GoToRoom(1);
 		Until(() => AlertWindow.alertCount == 1);
 		Engine.Run(50);
-		Assert.Empty(GameManager.Instance.monsterSlots);
-		GameObject.Find("Panel-Alert(Clone)").GetComponent<AlertWindow>().Close();
-		Until(() => maze.rooms[1].roomType == 9 && MasterManager.Instance._isAvailable);
-		Assert.Equal(3, GameManager.Instance.monsterSlots.Count);
+		Assert.Empty(Game.monsterSlots);
+		Window<AlertWindow>().Close();
+		Until(() => Game.monsterSlots.Count > 0 && MasterManager.Instance._isAvailable);
+		Assert.Equal(3, Game.monsterSlots.Count);
+		Assert.Equal(9, maze.rooms[1].roomType);
 
 		maze.GoToRoom(2);
-		Until(() => hero.hpTarget < 50);
+		Until(() => Warrior.hpTarget < 60);
 		Assert.Equal(1, maze.rooms[2].roomType);
 	}
 
