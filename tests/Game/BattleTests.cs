@@ -10,7 +10,6 @@ public class BattleTests : GameTestBase
 	static Skill NewSkill(Character caster, SkillType type, int power)
 	{
 		Skill skill = new GameObject("Skill").AddComponent<Skill>();
-		skill.transform.parent = caster.transform;
 		skill.caster = caster;
 		skill.skillType = type;
 		skill.power = power;
@@ -207,8 +206,7 @@ public class BattleTests : GameTestBase
 	{
 		MonsterCharacter template = (MonsterCharacter)Goblin;
 		template.level = 5;
-		Skill heal = NewSkill(template, SkillType.Buff, 10);
-		heal.caster = null;
+		Skill heal = NewSkill(null, SkillType.Buff, 10);
 		template.monsterSkills.Add(heal);
 		Battle(2);
 		MonsterCharacter goblin = (MonsterCharacter)Monster(0);

@@ -26,6 +26,7 @@ public abstract class GameTestBase : IDisposable
 	{
 		Engine.Reset();
 		File.Delete(Engine.PlayerPrefsPath);
+		Engine.ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
 		if (copy != null)
 			Directory.Delete(copy, true);
 	}
@@ -75,7 +76,7 @@ public abstract class GameTestBase : IDisposable
 				tapped = false;
 			else if (!tapped)
 			{
-				Game.players[menu.GetComponent<PlayerBattleScreen>().playerIndex].GetComponent<PlayerCharacter>().StartAttack();
+				((PlayerCharacter)Game.players[menu.GetComponent<PlayerBattleScreen>().playerIndex]).StartAttack();
 				tapped = true;
 			}
 			if (Panel("Panel-PlayerChooseTarget").active)

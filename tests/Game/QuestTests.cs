@@ -142,6 +142,7 @@ public class QuestTests : GameTestBase
 		Accept(quest);
 		Game.place = "Forest";
 		AlertWindow alert = ScreenHelper.Instance.GetComponentsInChildren<AlertWindow>()[0];
+		// "Letter" has no entry in DynamicDescriptions, so the quest names it by its id.
 		Assert.Equal("Monsters attack you on the road to take Letter!", alert.text.text);
 
 		Play(delegate { return !MasterManager.Instance.battleMode && MasterManager.Instance.isAvailable; });
