@@ -17,7 +17,7 @@ typedef struct { int n; char** v; } List;
 
 typedef struct Account {
     char guid[64], created[32];
-    char *email, *password, *referer, *source, *sourceService, *det[DET];
+    char *email, *password, *referer, *source, *det[DET];
     int shadow;
     List devices;   /* pairs: deviceId, idType */
     List conns;     /* groups of 4: universe, platform id, platform token, timestamp */
@@ -132,7 +132,7 @@ static const char* check_email(const char* email, Account* self)
 
 static Account* session(Ctx* c) { return by_guid(session_user(c)); }
 
-static void set_session(Ctx* c, Account* a, const char* tok, const char* kind, int trust)
+static void set_session(Ctx* c, Account* a, const char* tok, int trust)
 {
     snprintf(c->guid, sizeof c->guid, "%s", a->guid);
     if (tok) snprintf(c->token, sizeof c->token, "%s", tok);
@@ -145,11 +145,10 @@ static void set_session(Ctx* c, Account* a, const char* tok, const char* kind, i
         tokens = t;
         snprintf(c->token, sizeof c->token, "%s", t->tok);
     }
-    snprintf(c->loginKind, sizeof c->loginKind, "%s", kind);
     c->trust = trust;
 }
 
-static void clear_session(Ctx* c) { c->guid[0] = c->token[0] = c->loginKind[0] = 0; c->trust = 0; }
+static void clear_session(Ctx* c) { c->guid[0] = c->token[0] = 0; c->trust = 0; }
 
 /* ---- result jobs carrying strings ---- */
 
@@ -187,7 +186,7 @@ void POPS_AccountCreate(void* ctx, const POPS_SCreateAccountDesc* d, void* ud, P
     if (!err) {
         Account* a = new_account(0);
         a->email = email; a->password = pw; email = pw = NULL;
-        a->referer = fixed(d->_Referer); a->source = fixed(d->_Source); a->sourceService = fixed(d->_SourceService);
+        a->referer = fixed(d->_Referer); a->source = fixed(d->_Source);
         const char* det[DET] = { d->_FirstName, d->_LastName, d->_AddressLine1, d->_AddressLine2, d->_City, d->_State,
                                  d->_ZipCode, d->_Country, d->_Phone, d->_Language, d->_DateOfBirth };
         for (int i = 0; i < DET; i++) { free(a->det[i]); a->det[i] = fixed(det[i]); }
@@ -207,7 +206,6 @@ void POPS_AccountCreateShadow(void* ctx, const POPS_SCreateShadowAccountDesc* d,
     else if (by_device(dev, type)) err = "POPSA_ERROR: device already registered";
     else {
         Account* a = new_account(1);
-        a->sourceService = fixed(d->_SourceService);
         l_add(&a->devices, dev); l_add(&a->devices, type);
     }
     srv_unlock();
@@ -222,7 +220,7 @@ void POPS_AccountLogIn(void* ctx, const char* userName, const char* password, vo
     Account* a = by_email(userName);
     if (!a || !a->password) err = "POPSA_ERROR: unknown account";
     else if (strcmp(a->password, nz(password))) err = "POPSA_ERROR: wrong password";
-    else set_session(ctx, a, NULL, "password", 3);
+    else set_session(ctx, a, NULL, 3);
     srv_unlock();
     queue_ms(ctx, cb, ud, !err, err);
 }
@@ -233,7 +231,7 @@ void POPS_AccountLogInWithAuthToken(void* ctx, const char* authToken, void* ud, 
     Token* t = tokens;
     while (t && strcmp(t->tok, nz(authToken))) t = t->next;
     Account* a = t && t->valid ? by_guid(t->guid) : NULL;
-    if (a) set_session(ctx, a, t->tok, "token", 2);
+    if (a) set_session(ctx, a, t->tok, 2);
     srv_unlock();
     queue_ms(ctx, cb, ud, a != NULL, a ? NULL : "POPSA_ERROR: invalid token");
 }
@@ -242,7 +240,7 @@ static void login_conn(Ctx* c, const char* uni, const char* id, const char* tok,
 {
     srv_lock();
     Account* a = by_conn(uni, id, tok);
-    if (a) set_session(c, a, NULL, uni, 2);
+    if (a) set_session(c, a, NULL, 2);
     srv_unlock();
     queue_ms(c, cb, ud, a != NULL, a ? NULL : "POPSA_ERROR: no account connected with these credentials");
 }
@@ -262,7 +260,7 @@ void POPS_AccountLogInShadow(void* ctx, const char* deviceId, const char* idType
     srv_lock();
     Account* a = by_device(deviceId, idType);
     if (a && !a->shadow) a = NULL;
-    if (a) set_session(ctx, a, NULL, "shadow", 1);
+    if (a) set_session(ctx, a, NULL, 1);
     srv_unlock();
     queue_ms(ctx, cb, ud, a != NULL, a ? NULL : "POPSA_ERROR: unknown device");
 }
@@ -527,7 +525,7 @@ void POPS_AccountMergeShadow(void* ctx, const POPS_SAccountShadowCredentials* cr
             if (*p == s) { *p = s->next; break; }
         for (Token* t = tokens; t; t = t->next)
             if (!strcmp(t->guid, s->guid)) t->valid = 0;
-        free(s->email); free(s->password); free(s->referer); free(s->source); free(s->sourceService);
+        free(s->email); free(s->password); free(s->referer); free(s->source);
         for (int i = 0; i < DET; i++) free(s->det[i]);
         l_free(&s->devices); l_free(&s->conns); l_free(&s->news);
         free(s);

@@ -116,85 +116,86 @@ static const uint8_t* image(Ctx* c, const char* name, uint64_t* size)
     return b ? b : &noImage;
 }
 
-void POPS_AchievementsGet(void* ctx, const char* const* pIds, int32_t nEntriesCount, void* userData, POPS_AchievementsGetCallback cb)
+/* Get (pIds given) and List: the entries for the session account with the catalogue. */
+static void fill_get(Ctx* c, AchJob* j, const char* me, const char* const* pIds, int32_t nEntriesCount)
 {
-    Ctx* c = ctx;
+    Tsv* t = &j->tsv;
+    j->n = nEntriesCount;
+    j->get = calloc(j->n ? j->n : 1, sizeof *j->get);
+    for (int i = 0; i < j->n; i++) {
+        POPS_SAchievementsGetResultEntry* e = &j->get[i];
+        const char* id = nz(pIds[i]);
+        int k = cat_find(t, id);
+        Ach* a = ach_of(me, id);
+        e->imageDataCompleted = e->imageDataIncomplete = &noImage;
+        if (k < 0 && !a) continue;
+        e->success = 1;
+        snprintf(e->guid, sizeof e->guid, "%s", id);
+        snprintf(e->name, sizeof e->name, "%s", k >= 0 ? tsv_at(t, k, 1) : id);
+        if (k >= 0) {
+            uint32_t nl = t->nf[k] > 5 ? (t->nf[k] - 5) / 3 : 0;
+            const char** lang = calloc(nl + 1, sizeof *lang);
+            const char** title = calloc(nl + 1, sizeof *title);
+            const char** desc = calloc(nl + 1, sizeof *desc);
+            for (uint32_t l = 0; l < nl; l++) {
+                lang[l] = tsv_at(t, k, 5 + 3 * l);
+                title[l] = tsv_at(t, k, 6 + 3 * l);
+                desc[l] = tsv_at(t, k, 7 + 3 * l);
+            }
+            e->languages = lang; e->titles = title; e->descriptions = desc;
+            e->languageCount = nl;
+            e->hidden = !strcmp(tsv_at(t, k, 2), "1");
+            e->imageDataCompleted = image(c, tsv_at(t, k, 3), &e->imageDataCompletedSize);
+            e->imageDataIncomplete = image(c, tsv_at(t, k, 4), &e->imageDataIncompleteSize);
+        }
+        if (a) {
+            e->achieved = (uint8_t)a->achieved;
+            e->progress = a->progress;
+            strcpy(e->dateAchieved, a->dateAchieved);
+            strcpy(e->dateUpdated, a->dateUpdated);
+        }
+    }
+}
+
+static void fill_list(AchJob* j, const char* me)
+{
+    Tsv* t = &j->tsv;
+    j->list = calloc(t->n + nAch + 1, sizeof *j->list);
+    for (int i = 0; i < t->n; i++) {
+        snprintf(j->list[j->n].guid, 256, "%s", tsv_at(t, i, 0));
+        snprintf(j->list[j->n++].name, 256, "%s", tsv_at(t, i, 1));
+    }
+    for (int i = 0; i < nAch; i++) {
+        if (strcmp(achs[i].user, me) || cat_find(t, achs[i].id) >= 0) continue;
+        snprintf(j->list[j->n].guid, 256, "%s", achs[i].id);
+        snprintf(j->list[j->n++].name, 256, "%s", achs[i].id);
+    }
+}
+
+static void query(Ctx* c, const char* const* pIds, int32_t nEntriesCount, void* userData, void* cb, JobFn run)
+{
     if (!cb) return;
     AchJob* j = calloc(1, sizeof *j);
     j->cb = cb; j->ud = userData;
     srv_lock();
     const char* me = session_user(c);
     if (me) {
-        Tsv* t = &j->tsv;
-        tsv_read(c, "achievements.tsv", t);
-        j->n = nEntriesCount;
-        j->get = calloc(j->n ? j->n : 1, sizeof *j->get);
-        for (int i = 0; i < j->n; i++) {
-            POPS_SAchievementsGetResultEntry* e = &j->get[i];
-            const char* id = nz(pIds[i]);
-            int k = cat_find(t, id);
-            Ach* a = ach_of(me, id);
-            e->imageDataCompleted = e->imageDataIncomplete = &noImage;
-            if (k < 0 && !a) continue;
-            e->success = 1;
-            snprintf(e->guid, sizeof e->guid, "%s", id);
-            snprintf(e->name, sizeof e->name, "%s", k >= 0 ? tsv_at(t, k, 1) : id);
-            if (k >= 0) {
-                uint32_t nl = t->nf[k] > 5 ? (t->nf[k] - 5) / 3 : 0;
-                const char** lang = calloc(nl + 1, sizeof *lang);
-                const char** title = calloc(nl + 1, sizeof *title);
-                const char** desc = calloc(nl + 1, sizeof *desc);
-                for (uint32_t l = 0; l < nl; l++) {
-                    lang[l] = tsv_at(t, k, 5 + 3 * l);
-                    title[l] = tsv_at(t, k, 6 + 3 * l);
-                    desc[l] = tsv_at(t, k, 7 + 3 * l);
-                }
-                e->languages = lang; e->titles = title; e->descriptions = desc;
-                e->languageCount = nl;
-                e->hidden = !strcmp(tsv_at(t, k, 2), "1");
-                e->imageDataCompleted = image(c, tsv_at(t, k, 3), &e->imageDataCompletedSize);
-                e->imageDataIncomplete = image(c, tsv_at(t, k, 4), &e->imageDataIncompleteSize);
-            }
-            if (a) {
-                e->achieved = (uint8_t)a->achieved;
-                e->progress = a->progress;
-                strcpy(e->dateAchieved, a->dateAchieved);
-                strcpy(e->dateUpdated, a->dateUpdated);
-            }
-        }
+        tsv_read(c, "achievements.tsv", &j->tsv);
+        if (run == get_run) fill_get(c, j, me, pIds, nEntriesCount); else fill_list(j, me);
         j->r.success = 1;
     } else {
         j->r.message = "not logged in";
     }
     srv_unlock();
-    queue_job(c, get_run, j, ach_free);
+    queue_job(c, run, j, ach_free);
+}
+
+void POPS_AchievementsGet(void* ctx, const char* const* pIds, int32_t nEntriesCount, void* userData, POPS_AchievementsGetCallback cb)
+{
+    query(ctx, pIds, nEntriesCount, userData, cb, get_run);
 }
 
 void POPS_AchievementsList(void* ctx, void* userData, POPS_AchievementsListCallback cb)
 {
-    Ctx* c = ctx;
-    if (!cb) return;
-    AchJob* j = calloc(1, sizeof *j);
-    j->cb = cb; j->ud = userData;
-    srv_lock();
-    const char* me = session_user(c);
-    if (me) {
-        Tsv* t = &j->tsv;
-        tsv_read(c, "achievements.tsv", t);
-        j->list = calloc(t->n + nAch + 1, sizeof *j->list);
-        for (int i = 0; i < t->n; i++) {
-            snprintf(j->list[j->n].guid, 256, "%s", tsv_at(t, i, 0));
-            snprintf(j->list[j->n++].name, 256, "%s", tsv_at(t, i, 1));
-        }
-        for (int i = 0; i < nAch; i++) {
-            if (strcmp(achs[i].user, me) || cat_find(t, achs[i].id) >= 0) continue;
-            snprintf(j->list[j->n].guid, 256, "%s", achs[i].id);
-            snprintf(j->list[j->n++].name, 256, "%s", achs[i].id);
-        }
-        j->r.success = 1;
-    } else {
-        j->r.message = "not logged in";
-    }
-    srv_unlock();
-    queue_job(c, list_run, j, ach_free);
+    query(ctx, NULL, 0, userData, cb, list_run);
 }

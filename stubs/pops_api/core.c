@@ -188,6 +188,25 @@ int mkdirs(const char* path)
     return mkdir(p, 0777) && errno != EEXIST ? -1 : 0;
 }
 
+unsigned char* file_read(const char* path, size_t* len)
+{
+    FILE* f = fopen(path, "rb");
+    if (!f) return NULL;
+    size_t cap = 4096, n = 0, k;
+    unsigned char* b = malloc(cap + 1);
+    while ((k = fread(b + n, 1, cap - n, f)) > 0) { n += k; if (n == cap) b = realloc(b, (cap *= 2) + 1); }
+    fclose(f);
+    b[n] = 0; *len = n;
+    return b;
+}
+
+void hash_hex(const unsigned char* b, size_t n, char out[17])
+{
+    uint64_t h = 14695981039346656037ULL;
+    for (size_t i = 0; i < n; i++) h = (h ^ b[i]) * 1099511628211ULL;
+    sprintf(out, "%016llx", (unsigned long long)h);
+}
+
 void data_dir(Ctx* c, char* out, size_t n) { snprintf(out, n, "%s/server-data", root_path(c)); }
 
 const char* session_user(Ctx* c) { return c->guid[0] ? account_find(c->guid) : NULL; }
@@ -195,28 +214,20 @@ const char* session_user(Ctx* c) { return c->guid[0] ? account_find(c->guid) : N
 unsigned char* local_read(Ctx* c, const char* path, size_t* len)
 {
     if (!path || !*path) return NULL;
+    if (!c->io._FileOpen) return file_read(path, len);
     size_t cap = 65536, n = 0;
     unsigned char* buf = malloc(cap);
-    if (c->io._FileOpen) {
-        pthread_mutex_lock(&iolock);
-        void* h = c->io._FileOpen(path, "rb");
-        uint64_t got = 0;
-        if (h) {
-            /* the hook copies a whole chunk into the buffer, so always leave a chunk of room */
-            while ((got = c->io._FileRead(buf + n, 1, 65536, h)) > 0)
-                if ((n += got) + 65536 > cap) buf = realloc(buf, cap *= 2);
-            c->io._FileClose(h);
-        }
-        pthread_mutex_unlock(&iolock);
-        if (!h) { free(buf); return NULL; }
-    } else {
-        FILE* f = fopen(path, "rb");
-        if (!f) { free(buf); return NULL; }
-        size_t got;
-        while ((got = fread(buf + n, 1, cap - n, f)) > 0)
-            if ((n += got) == cap) buf = realloc(buf, cap *= 2);
-        fclose(f);
+    pthread_mutex_lock(&iolock);
+    void* h = c->io._FileOpen(path, "rb");
+    uint64_t got = 0;
+    if (h) {
+        /* the hook copies a whole chunk into the buffer, so always leave a chunk of room */
+        while ((got = c->io._FileRead(buf + n, 1, 65536, h)) > 0)
+            if ((n += got) + 65536 > cap) buf = realloc(buf, cap *= 2);
+        c->io._FileClose(h);
     }
+    pthread_mutex_unlock(&iolock);
+    if (!h) { free(buf); return NULL; }
     *len = n;
     return buf;
 }

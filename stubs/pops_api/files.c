@@ -25,26 +25,6 @@ static int store_path(Ctx* c, const char* guid, const char* remote, char* out, s
     return *remote ? 0 : -1;
 }
 
-static unsigned char* slurp(const char* path, size_t* len)
-{
-    FILE* f = fopen(path, "rb");
-    if (!f) return NULL;
-    fseek(f, 0, SEEK_END);
-    long n = ftell(f);
-    rewind(f);
-    unsigned char* b = malloc(n + 1);
-    *len = fread(b, 1, n, f);
-    fclose(f);
-    return b;
-}
-
-static void etag_of(const unsigned char* b, size_t n, char out[17])
-{
-    uint64_t h = 14695981039346656037ULL;   /* 64-bit FNV-1a */
-    for (size_t i = 0; i < n; i++) h = (h ^ b[i]) * 1099511628211ULL;
-    sprintf(out, "%016llx", (unsigned long long)h);
-}
-
 typedef struct { POPS_FileStorageSaveCallback cb; void* ud; char *msg, *etag; } FsJob;
 
 static void fs_run(void* ctx, void* p)
@@ -80,7 +60,7 @@ void POPS_FileStorageSave(void* ctx, const char* localPath, const char* remotePa
         if ((slash = strrchr(path, '/'))) { *slash = 0; mkdirs(path); *slash = '/'; }
         if (!(f = fopen(path, "wb")) || fwrite(data, 1, n, f) != n) err = "POPSA_ERROR: cannot store the file";
         if (f) fclose(f);
-        etag_of(data, n, etag);
+        hash_hex(data, n, etag);
     }
     srv_unlock();
     free(data);
@@ -97,8 +77,8 @@ static void fetch(Ctx* c, const char* remotePath, const char* localPath, const c
     srv_lock();
     const char* g = session_user(c);
     if (!g) err = NOSESSION;
-    else if (store_path(c, g, remotePath, path, sizeof path) || !(data = slurp(path, &n))) err = "POPSA_ERROR: file not found";
-    else etag_of(data, n, etag);
+    else if (store_path(c, g, remotePath, path, sizeof path) || !(data = file_read(path, &n))) err = "POPSA_ERROR: file not found";
+    else hash_hex(data, n, etag);
     srv_unlock();
     if (!err && !(ifNoneMatch && !strcmp(ifNoneMatch, etag)) && local_write(c, localPath, data, n))
         err = "POPSA_ERROR: cannot write the local file";
@@ -143,9 +123,9 @@ static void walk(const char* dir, const char* rel, ListJob* j)
         if (stat(full, &st)) continue;
         if (S_ISDIR(st.st_mode)) { walk(full, r, j); continue; }
         size_t n = 0;
-        unsigned char* data = slurp(full, &n);
+        unsigned char* data = file_read(full, &n);
         if (!data) continue;
-        etag_of(data, n, etag);
+        hash_hex(data, n, etag);
         free(data);
         strftime(mod, sizeof mod, "%Y-%m-%dT%H:%M:%SZ", gmtime_r(&st.st_mtime, &(struct tm){0}));
         if (j->n == j->cap) j->e = realloc(j->e, (j->cap = j->cap * 2 + 8) * sizeof *j->e);

@@ -64,15 +64,14 @@ static void inv_free(void* d)
     free(j);
 }
 
-/* A job with the records of file that belong to the session account, or failing "not logged in".
-   Returns with srv_lock held. */
+/* A job with the records of file that belong to the session account, or failing "not logged in". */
 static InvJob* job(Ctx* c, void* cb, void* ud, const char* file)
 {
     InvJob* j = calloc(1, sizeof *j);
     j->cb = cb; j->ud = ud;
     srv_lock();
     const char* me = session_user(c);
-    if (!me) { j->r._pMessage = "not logged in"; return j; }
+    if (!me) { srv_unlock(); j->r._pMessage = "not logged in"; return j; }
     j->r._Success = 1;
     Tsv* t = &j->tsv;
     tsv_read(c, file, t);
@@ -83,6 +82,7 @@ static InvJob* job(Ctx* c, void* cb, void* ud, const char* file)
             t->f[i] = t->f[k]; t->nf[i] = t->nf[k];
             t->f[k] = f; t->nf[k++] = nf;
         }
+    srv_unlock();
     for (int i = k; i < t->n; i++) free(t->f[i]);
     t->n = k;
     return j;
@@ -93,7 +93,6 @@ void POPS_InventoryList(void* ctx, POPS_EInventoryCategory filter, void* userDat
     Ctx* c = ctx;
     if (!cb) return;
     InvJob* j = job(c, cb, userData, "inventory.tsv");
-    srv_unlock();
     Tsv* t = &j->tsv;
     int n = t->n + 1;
     j->owned = calloc(n, sizeof *j->owned); j->bulk = calloc(n, sizeof *j->bulk);
@@ -121,7 +120,6 @@ void POPS_InventoryOwnedProducts(void* ctx, void* userData, POPS_InventoryOwnedP
     Ctx* c = ctx;
     if (!cb) return;
     InvJob* j = job(c, cb, userData, "products.tsv");
-    srv_unlock();
     Tsv* t = &j->tsv;
     size_t np = 0, len = 0;
     for (int i = 0; i < t->n; i++) {
@@ -154,7 +152,6 @@ void POPS_InventoryDownloads(void* ctx, void* userData, POPS_InventoryDownloadsC
     Ctx* c = ctx;
     if (!cb) return;
     InvJob* j = job(c, cb, userData, "downloads.tsv");
-    srv_unlock();
     Tsv* t = &j->tsv;
     j->entries = calloc(t->n + 1, sizeof *j->entries);
     for (int i = 0; i < t->n; i++)
@@ -169,7 +166,6 @@ void POPS_InventoryGetDownloadUrl(void* ctx, const char* skuid, const char* labe
     Ctx* c = ctx;
     if (!cb) return;
     InvJob* j = job(c, cb, userData, "downloads.tsv");
-    srv_unlock();
     Tsv* t = &j->tsv;
     for (int i = 0; j->r._Success && !j->url && i < t->n; i++) {
         const char* url = tsv_at(t, i, 4);

@@ -72,8 +72,6 @@ static Install* installs; static int ninstalls;
 static Upload* uploads; static int nuploads;
 static const char* VERSION = "1.0.0";
 
-#define GROW(arr, n) ((arr) = realloc((arr), sizeof(*(arr)) * ((n) + 1)), &(arr)[(n)++])
-
 static char** copy_list(const char* const* src, int n)
 {
 	char** out = calloc(n > 0 ? n : 1, sizeof(char*));
@@ -109,23 +107,6 @@ static void mods_path(Ctx* c, const char* p, char* out, size_t n)
 	data_dir(c, d, sizeof d);
 	snprintf(out, n, "%s/mods/%s", d, p);
 }
-static unsigned char* read_file(const char* path, size_t* len)
-{
-	FILE* f = fopen(path, "rb");
-	if (!f) return NULL;
-	size_t cap = 4096, n = 0, k;
-	unsigned char* b = malloc(cap + 1);
-	while ((k = fread(b + n, 1, cap - n, f)) > 0) { n += k; if (n == cap) b = realloc(b, (cap *= 2) + 1); }
-	fclose(f);
-	b[n] = 0; *len = n;
-	return b;
-}
-static uint64_t fnv1a64(const unsigned char* b, size_t n)
-{
-	uint64_t h = 1469598103934665603ULL;
-	for (size_t i = 0; i < n; i++) { h ^= b[i]; h *= 1099511628211ULL; }
-	return h;
-}
 static const char* base_name(const char* p) { const char* s = strrchr(nz(p), '/'); return s ? s + 1 : nz(p); }
 
 /* Splits a text document into lines of tab-separated fields (all kept in the reply). */
@@ -133,7 +114,7 @@ typedef struct Doc { char*** f; int* nf; int n; } Doc;
 static int read_doc(Reply* r, const char* path, Doc* d)
 {
 	size_t len;
-	char* t = (char*)read_file(path, &len);
+	char* t = (char*)file_read(path, &len);
 	if (!t) return 0;
 	char* text = as(r, t); free(t);
 	d->n = 0;
@@ -556,11 +537,11 @@ static const char* download_info(Ctx* c, Reply* r, int32_t modId, const char* ve
 	}
 	const char* err = version && *version && strcmp(version, VERSION) ? "version not found" : !content ? "mod has no content" : NULL;
 	size_t len;
-	unsigned char* data = err ? NULL : read_file(content, &len);
+	unsigned char* data = err ? NULL : file_read(content, &len);
 	if (!err && !data) err = "content missing";
 	if (!err) {
 		char hash[17];
-		snprintf(hash, sizeof hash, "%016llx", (unsigned long long)fnv1a64(data, len));
+		hash_hex(data, len, hash);
 		m->name = as(r, name); m->hashType = "fnv1a64";
 		m->contentPath = as(r, content);
 		*strrchr((char*)m->contentPath, '/') = 0;
@@ -590,7 +571,7 @@ void POPS_ModsGetDownloadInfo(void* ctx, int32_t modsId, const char* modsVersion
 static const char* copy_file(Ctx* c, const char* from, const char* to)
 {
 	size_t len;
-	unsigned char* data = read_file(from, &len);
+	unsigned char* data = file_read(from, &len);
 	char dir[2100];
 	snprintf(dir, sizeof dir, "%s", to);
 	if (strrchr(dir, '/')) *strrchr(dir, '/') = 0;

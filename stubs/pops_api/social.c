@@ -1,7 +1,7 @@
 /* social.c -- part of the stand-in for the native pops_api library: the social / chat service
    (connection, friends and friend requests, rooms, messages, presence, and the four listeners).
    Friendships, requests, room occupants and mailboxes are process-wide state under the server lock;
-   each context keeps its connection (the account it connected as), settings and listeners. */
+   each context keeps its connection (the account it connected as) and listeners. */
 #include "stub.h"
 #include <stdio.h>
 #include <stdlib.h>
@@ -14,8 +14,6 @@ typedef struct Soc {
 	Ctx* c;
 	int connected;
 	char guid[64];              /* the account connected as */
-	char* suffix;
-	int32_t logLevel, presence;
 	Listener* ls;
 	struct Soc* next;
 } Soc;
@@ -29,8 +27,6 @@ static Pair* requests; static int nrequests;
 static Occupant* occ; static int nocc;
 static Mail* mails; static int nmails;
 
-#define GROW(arr, n) ((arr) = realloc((arr), sizeof(*(arr)) * ((n) + 1)), &(arr)[(n)++])
-
 static void drop_occupant(int i) { free(occ[i].room); free(occ[i].nick); occ[i] = occ[--nocc]; }
 
 static void soc_free(void* p)
@@ -41,7 +37,7 @@ static void soc_free(void* p)
 	for (int i = nocc - 1; i >= 0; i--) if (occ[i].s == s) drop_occupant(i);
 	srv_unlock();
 	while (s->ls) { Listener* l = s->ls; s->ls = l->next; free(l); }
-	free(s->suffix); free(s);
+	free(s);
 }
 /* The context's social state, made on first use (caller holds srv_lock). */
 static Soc* soc(Ctx* c)
@@ -117,21 +113,9 @@ static void deliver_mail(Soc* s)
 }
 
 /* ---- connection and settings ---- */
-void POPS_SocialSetResourceSuffix(void* ctx, const char* resourceSuffix)
-{
-	srv_lock();
-	Soc* s = soc(ctx);
-	free(s->suffix);
-	s->suffix = sdup(nz(resourceSuffix));
-	srv_unlock();
-}
-
-void POPS_SocialSetXMPPLogLevel(void* ctx, POPS_ESocialXMPPLogLevel eLogLevel)
-{
-	srv_lock();
-	soc(ctx)->logLevel = eLogLevel;
-	srv_unlock();
-}
+/* There is no XMPP resource or XMPP log here: these two settings change nothing. */
+void POPS_SocialSetResourceSuffix(void* ctx, const char* resourceSuffix) { }
+void POPS_SocialSetXMPPLogLevel(void* ctx, POPS_ESocialXMPPLogLevel eLogLevel) { }
 
 void POPS_SocialConnect(void* ctx, void* userData, POPS_SocialCallback cb)
 {
@@ -380,7 +364,6 @@ void POPS_SocialSetPresence(void* ctx, POPS_ESocialPresenceAvailability availabi
 {
 	srv_lock();
 	Soc* s = soc(ctx);
-	s->presence = availability;
 	for (Soc* t = socs; s->connected && t; t = t->next)
 		if (t == s || (t->connected && find_pair(friends, nfriends, s->guid, t->guid, 1) >= 0))
 			emit(t, L_PRESENCE, availability, s->guid, username(s->guid), "", "", "");

@@ -23,7 +23,6 @@ typedef struct Ctx {
     /* session, guarded by the server lock */
     char guid[64];                /* "" when no session */
     char token[64];
-    char loginKind[32];           /* "password", "token", "steam", "twitch", "shadow" */
     int32_t trust;
     /* telemetry / anonymous state */
     int anonymous;
@@ -45,6 +44,7 @@ void queue_ms(Ctx* c, void* cb, void* userData, int success, const char* message
 void stub_log(Ctx* c, const char* fmt, ...);
 
 /* Helpers */
+#define GROW(arr, n) ((arr) = realloc((arr), sizeof(*(arr)) * ((n) + 1)), &(arr)[(n)++])   /* appends a slot */
 char* sdup(const char* s);                      /* NULL-safe strdup */
 const char* nz(const char* s);                  /* NULL -> "" */
 char* fixed(const char* field);                 /* copies a char[256] field (strnlen 256) */
@@ -52,6 +52,8 @@ void now_iso(char out[32]);                     /* current UTC time, YYYY-MM-DDT
 void gen_hex(char* out, const char* prefix);    /* prefix + 32 hex digits (out >= 64 bytes) */
 const char* root_path(Ctx* c);                  /* the root path, default "." */
 int mkdirs(const char* path);                   /* mkdir -p; 0 on success */
+unsigned char* file_read(const char* path, size_t* len);   /* whole file by stdio, NUL-terminated; NULL if unreadable */
+void hash_hex(const unsigned char* b, size_t n, char out[17]);   /* 64-bit FNV-1a as 16 hex digits */
 /* Path of the folder holding the service's own content: <root>/server-data. */
 void data_dir(Ctx* c, char* out, size_t n);
 /* Session check: returns the logged-in account's guid, or NULL (caller holds srv_lock). */
