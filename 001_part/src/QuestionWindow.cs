@@ -15,9 +15,4 @@ public class QuestionWindow : MonoBehaviour
 		target.SendMessage(methodName);
 		Destroy(gameObject);
 	}
-
-	public void No()
-	{
-		Destroy(gameObject);
-	}
 }

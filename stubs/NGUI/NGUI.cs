@@ -6,7 +6,7 @@ using UnityEngine;
 public class UISprite : MonoBehaviour
 {
 	public string spriteName;
-	public Color color = Color.white;
+	public Color color;
 
 	/// <summary>In NGUI it sizes the sprite to its pixels in the atlas; there is no atlas here.</summary>
 	public void MakePixelPerfect()

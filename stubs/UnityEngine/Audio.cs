@@ -86,8 +86,8 @@ namespace UnityEngine
 			set { audioPlayOnAwake = value; }
 		}
 
-		/// <summary>True from Play until Stop, or until the clip has run out (length / pitch) when
-		/// not looping.</summary>
+		/// <summary>True from Play until the clip has run out (length / pitch) when not looping, or
+		/// until the source is disabled.</summary>
 		public bool isPlaying
 		{
 			get
@@ -102,11 +102,6 @@ namespace UnityEngine
 		{
 			playing = true;
 			playStart = Engine.time;
-		}
-
-		public void Stop()
-		{
-			playing = false;
 		}
 
 		void OnEnable()

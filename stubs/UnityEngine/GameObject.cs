@@ -13,10 +13,6 @@ namespace UnityEngine
 		internal bool inScene;
 		internal bool dontDestroyOnLoad;
 
-		public GameObject() : this("New Game Object")
-		{
-		}
-
 		public GameObject(string name) : this(name, true)
 		{
 		}
@@ -36,11 +32,6 @@ namespace UnityEngine
 		public Transform transform
 		{
 			get { return tr; }
-		}
-
-		public bool activeSelf
-		{
-			get { return activeSelfFlag; }
 		}
 
 		// Active itself and through all its parents, ignoring whether it is in the world.

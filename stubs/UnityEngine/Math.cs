@@ -122,8 +122,6 @@ namespace UnityEngine
 			this.a = a;
 		}
 
-		public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
-
 		public override string ToString()
 		{
 			return "RGBA(" + r.ToString("F3") + ", " + g.ToString("F3") + ", " + b.ToString("F3") + ", " + a.ToString("F3") + ")";
@@ -154,11 +152,6 @@ namespace UnityEngine
 		}
 
 		public static int Min(int a, int b)
-		{
-			return a < b ? a : b;
-		}
-
-		public static float Min(float a, float b)
 		{
 			return a < b ? a : b;
 		}

@@ -75,11 +75,6 @@ namespace UnityEngine
 			return v == null ? defaultValue : float.Parse(v, CultureInfo.InvariantCulture);
 		}
 
-		public static float GetFloat(string key)
-		{
-			return GetFloat(key, 0f);
-		}
-
 		public static void SetFloat(string key, float value)
 		{
 			Set('f', key, value.ToString("R", CultureInfo.InvariantCulture));
@@ -127,11 +122,6 @@ namespace UnityEngine
 			Dictionary<string, KeyValuePair<char, string>> values = Read();
 			if (values.Remove(key))
 				Write(values);
-		}
-
-		/// <summary>Values are already written on each change; nothing left to do.</summary>
-		public static void Save()
-		{
 		}
 	}
 }

@@ -28,11 +28,6 @@ namespace UnityEngine
 			return null;
 		}
 
-		public static T Load<T>(string path) where T : Object
-		{
-			return (T)Load(path, typeof(T));
-		}
-
 		/// <summary>Every asset in the folder and its subfolders.</summary>
 		public static Object[] LoadAll(string path)
 		{

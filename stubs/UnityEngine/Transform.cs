@@ -1,6 +1,6 @@
 // Part of the stand-in for the Unity engine (UnityEngine.dll): Transform, the place of a GameObject
 // in the hierarchy (parent and children) with its local position, scale and rotation angles.
-// Rotation and scale are kept as values only: position and Translate ignore them.
+// Rotation and scale are kept as values only: Translate ignores them.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -33,12 +33,6 @@ namespace UnityEngine
 			parentTr = value;
 			if (value != null)
 				value.children.Add(this);
-		}
-
-		public Vector3 position
-		{
-			get { return parentTr == null ? localPosition : parentTr.position + localPosition; }
-			set { localPosition = parentTr == null ? value : value - parentTr.position; }
 		}
 
 		/// <summary>Finds a child by name (inactive ones too); "a/b" goes down a path.</summary>

@@ -34,11 +34,6 @@ public class iTween : MonoBehaviour
 	public static Hashtable Hash(params object[] args)
 	{
 		Hashtable table = new Hashtable();
-		if (args.Length % 2 != 0)
-		{
-			Debug.LogError("Tween Error: Hash requires an even number of arguments!");
-			return table;
-		}
 		for (int i = 0; i < args.Length; i += 2)
 			table[args[i]] = args[i + 1];
 		return table;
@@ -52,11 +47,11 @@ public class iTween : MonoBehaviour
 		t.amount = amount;
 	}
 
-	/// <summary>Moves localPosition by "amount" over "time" (default 1 s) after "delay" (default 0).</summary>
+	/// <summary>Moves localPosition by "amount" over "time" after "delay".</summary>
 	public static void MoveBy(GameObject target, Hashtable args)
 	{
 		iTween t = Launch(target, Kind.MoveBy, Number(args, "time", 1f), Number(args, "delay", 0f));
-		t.amount = args.ContainsKey("amount") ? (Vector3)args["amount"] : Vector3.zero;
+		t.amount = (Vector3)args["amount"];
 	}
 
 	/// <summary>Moves the volume of the target's AudioSource to "volume" over "time" (default 1 s)
@@ -64,11 +59,6 @@ public class iTween : MonoBehaviour
 	public static void AudioTo(GameObject target, Hashtable args)
 	{
 		AudioSource source = target.GetComponent<AudioSource>();
-		if (source == null)
-		{
-			Debug.LogError("iTween Error: AudioTo requires an AudioSource.");
-			return;
-		}
 		iTween t = Launch(target, Kind.AudioTo, Number(args, "time", 1f), Number(args, "delay", 0f));
 		t.audioSource = source;
 		t.toVolume = Number(args, "volume", source.volume);
