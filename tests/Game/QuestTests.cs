@@ -116,6 +116,7 @@ public class QuestTests : GameTestBase
 		Accept(quest);
 		Game.place = "Village";
 		Assert.Equal(QuestState.Delivered, quest.questState);
+		Assert.True(Game.IsQuestCompleted(quest.name));
 	}
 
 	[Fact]
