@@ -499,7 +499,7 @@ static int read_manifest(Ctx* c, Reply* r, const char* dir, const char* version,
 	for (int i = 0; i < d.n; i++) {
 		if (is(&d, i, "name")) m->name = fld(&d, i, 1);
 		else if (is(&d, i, "hashType")) m->hashType = fld(&d, i, 1);
-		else if (is(&d, i, "contentPath")) m->contentPath = fld(&d, i, 1);
+		else if (is(&d, i, "contentPath")) { mods_path(c, fld(&d, i, 1), path, sizeof path); m->contentPath = as(r, path); }
 		else if (is(&d, i, "file")) {
 			POPS_SModsManifestContentEntry* e = &m->content[m->n++];
 			e->_pFilePath = fld(&d, i, 1); e->_FileSize = strtoull(fld(&d, i, 2), NULL, 10);

@@ -139,6 +139,10 @@ public class ModsTests
 		string local = Path.Combine(s.Root, "got.pak");
 		Assert.True(Support.Wait(api.BeginDownloadFile(prepend + "main/data.pak", local), api.EndDownloadFile));
 		Assert.Equal("12345", File.ReadAllText(local));
+		Directory.CreateDirectory(Path.Combine(s.Root, "server-data", "mods", "900078"));
+		File.WriteAllText(Path.Combine(s.Root, "server-data", "mods", "900078", "manifest-1.1.txt"), "contentPath\tmain\nfile\tdata.pak\t5\n");
+		Support.Wait(api.BeginModsDownloadMod(900078, "1.1", Path.Combine(s.Root, "mod")), api.EndModsDownloadMod);
+		Assert.Equal("12345", File.ReadAllText(Path.Combine(s.Root, "mod", "data.pak")));
 	}
 
 	[Fact]
