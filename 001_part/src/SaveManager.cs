@@ -58,7 +58,12 @@ public class SaveManager : MonoBehaviour
 			return;
 		}
 
-		maze.roomIndex = Crypt.Instance.getInt(key + levelName + "CurrentRoom", maze.roomIndex);
+		// The saved room is where an entered maze resumes. A teleport inside the maze, while the
+		// maze screen still shows rooms, has already set the room the party arrives in.
+		if (((GameObject)ScreenHelper.Instance.GetScreen("Panel-Maze")).GetComponent<MazeScreen>().shownRooms.Count == 0)
+		{
+			maze.roomIndex = Crypt.Instance.getInt(key + levelName + "CurrentRoom", maze.roomIndex);
+		}
 
 		for (int i = 0; i < maze.rooms.Count; i++)
 		{

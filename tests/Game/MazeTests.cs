@@ -226,9 +226,10 @@ public class MazeTests : GameTestBase
 	[Fact]
 	public void RandomRoomsFollowTheRoll()
 	{
+		Game.currentCampaign = Campaign;
 		Creature("Rat");
 		Item relic = Relic();
-		Maze cave = NewMaze("Cave", new[] { Room(true), Room(), Room(), Room(), Room(), Room() });
+		Maze cave = NewMaze("Cave", new[] { Room(true), Room(), Room(), Room(), Room(), Room(), Room() });
 		cave.monsters.Add("Rat");
 		cave.uniqueItems.Add(relic);
 		Enter("Cave");
@@ -256,17 +257,23 @@ public class MazeTests : GameTestBase
 		Assert.True(treasure.gameObject.active);
 		Assert.InRange(treasure.gold, 5, 9);
 		Assert.Equal(treasure.gold, Game.gold);
+		Assert.Empty(Game.itemStash);
+
+		SeedFor(() => Random.Range(1, 21) >= 19 && Random.Range(0f, 1f) < 0.25f);
+		Go(5);
+		Assert.Same(relic, treasure.item);
+		Assert.Equal(1, Game.itemStash[relic]);
 
 		SeedFor(() => Random.Range(1, 21) >= 19 && Random.Range(0f, 1f) >= 0.999f);
-		Go(5);
-		Assert.Equal(5, maze.rooms[5].roomType);
+		Go(6);
+		Assert.Equal(5, maze.rooms[6].roomType);
 		EnchanterScreen shop = Panel("Panel-Enchanter").GetComponent<EnchanterScreen>();
 		Assert.True(shop.gameObject.active);
 		Assert.Equal(new[] { relic }, shop.specialItems);
 		Assert.Contains("customEvent(UniqueSellerFound,st1=Dungeon)", KontagentBinding.calls);
 
 		shop.gameObject.SetActiveRecursively(false);
-		Go(5);
+		Go(6);
 		Assert.True(shop.gameObject.active);
 		Assert.Equal(new[] { relic }, shop.specialItems);
 	}
@@ -428,14 +435,24 @@ public class MazeTests : GameTestBase
 	[Fact]
 	public void TeleportsMoveBetweenLevelsAndALevelComesBackAsItWasLeft()
 	{
-		Maze lower = Level("Tower1", new[] { Room(true, "", 1), Room(false, "", 0) }, Event(MazeEventType.Teleport, "0", "1"));
+		FollowQuestLine();
+		Maze lower = Level("Tower1", new[] { Room(true, "", 1), Room(false, "", 0, 2), Room(true, "", 1, 3), Room(false, "", 2) },
+			Reward(MazeEventType.MazeEvent, MazeRewardType.Gold, "30", "30"));
+		lower.eventRooms.Add(3);
+		lower.mazeEvents.Add(Event(MazeEventType.Teleport, "0", "1"));
 		Maze upper = Level("Tower2", new[] { Room(false, "", 1), Room(true, "", 0) });
 		upper.eventRooms.Add(0);
-		upper.mazeEvents.Add(Event(MazeEventType.Teleport, "0", "0"));
+		upper.mazeEvents.Add(Event(MazeEventType.Teleport, "3", "0"));
 		NewMaze("Tower", new DungeonRoom[0]).levels = new List<Maze> { lower, upper };
 		Enter("Tower");
+		VictoryScreen victory = Panel("Panel-Victory").GetComponent<VictoryScreen>();
+		maze.GoToRoom(1);
+		Until(() => victory.gameObject.active);
+		victory.gameObject.SetActiveRecursively(false);
+		Until(() => maze.rooms[1].roomType == 9);
 
-		Go(1);
+		Go(2);
+		Go(3);
 		Engine.Run(60);
 		// The party arrives on the upper level's teleport room, which does not send it back.
 		Assert.Equal(1, maze.currentLevel);
@@ -443,12 +460,19 @@ public class MazeTests : GameTestBase
 		Assert.Equal(8, maze.rooms[0].roomType);
 		DungeonRoom arrival = maze.rooms[0];
 
+		// Going back lands on the teleport's target room, not on the room saved last on that level.
 		Go(1);
 		Go(0);
 		Engine.Run(60);
 		Assert.Equal(0, maze.currentLevel);
-
+		Assert.Equal(3, maze.roomIndex);
+		Go(2);
 		Go(1);
+		Assert.Equal(9, maze.rooms[1].roomType);
+		Assert.Equal(30, Game.gold);
+
+		Go(2);
+		Go(3);
 		Engine.Run(60);
 		Assert.Equal(1, maze.currentLevel);
 		Assert.Same(arrival, maze.rooms[0]);
