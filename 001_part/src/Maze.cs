@@ -388,10 +388,16 @@ public class Maze : Dungeon
 				}
 
 				// roomType 10 means a reward is still pending. It is paid out the next time
-				// ChatEnded runs, in the else branch below, and the type then becomes 9.
+				// ChatEnded runs, in the else branch below, and the type then becomes 9. With no
+				// end chat queued, that run is started here.
 				if (mazeEvents[eventId].hasReward)
 				{
 					currentRoom.roomType = 10;
+
+					if (mazeEvents[eventId].chats.Count == 0)
+					{
+						yield return StartCoroutine(ChatEnded());
+					}
 				}
 			}
 			// IS A BATTLEROOM
@@ -472,6 +478,11 @@ public class Maze : Dungeon
 				if (mazeEvents[eventId].hasReward)
 				{
 					currentRoom.roomType = 10;
+
+					if (mazeEvents[eventId].chats.Count == 0)
+					{
+						yield return StartCoroutine(ChatEnded());
+					}
 				}
 			}
 			// IS A REWARD WITH TRAP
@@ -767,9 +778,7 @@ public class Maze : Dungeon
 
 				if (monster != null)
 				{
-					// Random.Range is evaluated again on every loop check, so the actual count is
-					// not a uniform draw from 4 to 6.
-					for (int i = 0; i < Random.Range(4, 7); i++)
+					for (int i = 0, count = Random.Range(4, 7); i < count; i++)
 					{
 						BattleManager.Instance.AddMonster(monster);
 					}

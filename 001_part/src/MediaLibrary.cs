@@ -119,9 +119,8 @@ public class MediaLibrary : MonoBehaviour
 		audioSource.pitch = pitch;
 		audioSource.Play();
 		
-		// The container is removed after the clip's length, measured at normal pitch, which does
-		// not change with the pitch value.
-		Object.Destroy(audioContainer, audio.length);
+		// The container is removed once the clip has played at this pitch.
+		Object.Destroy(audioContainer, audio.length / pitch);
 	}
 	
 	public void PlayAudio(string name) 

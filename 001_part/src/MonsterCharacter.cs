@@ -70,9 +70,6 @@ public class MonsterCharacter : Character {
 			if (GameManager.Instance.players.Values.Count == 0) {
 				return 0;
 			} else {
-				// Reseeding from whole seconds means picks made within the same second repeat the
-				// same roll.
-				Random.seed = (int) Time.timeSinceLevelLoad;
 				int rand = Random.Range(0, sum);
 				int indexReturn = 0;
 				int counterPlayersUnderCover = 0;
@@ -112,7 +109,6 @@ public class MonsterCharacter : Character {
 		
 		int attacksCounter = numberOfAttacks;
 		while (attacksCounter > 0) {
-			Random.seed = (int) Time.timeSinceLevelLoad;
 			float rand = Random.Range(0f,  1f);
 		
 			// The chance of a skill grows by 0.2 each turn since the last one: 20% on turn one and

@@ -324,7 +324,6 @@ public class PlayerCharacter : Character {
 	}
 	
 	public IEnumerator Run() {
-		Random.seed = (int)Time.timeSinceLevelLoad;
 		// A d20 roll plus the SP bonus must reach 8 to flee. For example, a roll of 5 with bonus 3
 		// escapes.
 		int rand = Random.Range(1, 21);

@@ -36,10 +36,9 @@ public class PositionRatioBased : MonoBehaviour
 	{
 		float _5_4 = 1.25f;
 		float _16_9 = 16f/9f;
-		float _MAX = 1.5f;
+		float _MAX = _16_9;
 		float ratio = Mathf.Clamp(((float)Screen.width) / ((float)Screen.height), 0f, _MAX);
-		// Ratio is capped at 1.5, so 16:9 is never reached. At 1.5, t = (1.778 - 1.5) / 0.528 ≈
-		// 0.53. Below 1.1875 the fixed position is used.
+		// Ratio is capped at 16:9, which gives position_16_9. Below 1.1875 the fixed position is used.
 		if(ratio >= _5_4 * 0.95f)
 		{
 			// Vector3.Lerp clamps t to [0,1], so ratios below 5:4 give position_5_4 exactly.

@@ -156,6 +156,7 @@ public class BattleTests : GameTestBase
 	public void SuccessfulRunEndsTheBattle()
 	{
 		Battle(1);
+		Random.seed = 0;
 		Warrior.StartRun();
 		Run(0.1f);
 		Assert.True(Panel("Panel-RollDice").active);
@@ -171,6 +172,7 @@ public class BattleTests : GameTestBase
 	{
 		Battle(1);
 		Until(delegate { return Time.timeSinceLevelLoad >= 1.1f; });
+		Random.seed = 1;
 		Warrior.StartRun();
 		Run(3.1f);
 

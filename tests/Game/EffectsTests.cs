@@ -21,10 +21,13 @@ public class EffectsTests : GameTestBase
 		Engine.Step();
 		Assert.Equal(new Vector3(0, 20, 0), p.transform.localPosition);
 
-		// Wide screens are capped at 3:2, part of the way from 5:4 towards 16:9.
-		Screen.SetResolution(1920, 1080, false);
+		// 3:2 lies part of the way from 5:4 towards 16:9, which is reached.
+		Screen.SetResolution(1500, 1000, false);
 		Engine.Step();
 		Assert.Equal(20f + 10f * (1.5f - 1.25f) / (16f / 9f - 1.25f), p.transform.localPosition.y, 3);
+		Screen.SetResolution(1920, 1080, false);
+		Engine.Step();
+		Assert.Equal(new Vector3(0, 30, 0), p.transform.localPosition);
 
 		Screen.SetResolution(1000, 1000, false);
 		Engine.Step();

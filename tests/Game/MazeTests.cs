@@ -394,8 +394,10 @@ public class MazeTests : GameTestBase
 		MazeEvent end = Reward(MazeEventType.EndRoom, MazeRewardType.Heal);
 		end.id = 7;
 		end.monsters.Add(Creature("Ghoul"));
+		MazeEvent silentEnd = Reward(MazeEventType.EndRoom, MazeRewardType.Heal);
+		silentEnd.id = 8;
 		MazeSheet("Crypt_Event_7_End_1\tWell fought.\t\t0\t");
-		NewMaze("Crypt", new[] { Room(true, "", 1), Room(false, "Lich", 0) }, end);
+		NewMaze("Crypt", new[] { Room(true, "", 1), Room(false, "Lich", 0, 2), Room(false, "Lich", 1) }, end, silentEnd);
 		Enter("Crypt");
 		Warrior.hpTarget = 30;
 
@@ -407,6 +409,12 @@ public class MazeTests : GameTestBase
 
 		Until(() => maze.rooms[1].roomType == 9);
 		Assert.Equal(42, Warrior.hpTarget);
+
+		// An end room with no end lines pays at once.
+		Warrior.hpTarget = 30;
+		maze.GoToRoom(2);
+		Until(() => maze.rooms[2].roomType == 9);
+		Assert.Equal(42, Warrior.hpTarget);
 	}
 
 	[Fact]
@@ -414,9 +422,13 @@ public class MazeTests : GameTestBase
 	{
 		FollowQuestLine();
 		Creature("Rat");
+		// With no end lines in the sheet, the battle's reward is paid at once.
 		MazeEvent battle = Event(MazeEventType.Battle, "Rat", "3");
+		battle.hasReward = true;
+		battle.mazeRewardType = MazeRewardType.Heal;
 		NewMaze("Crypt", new[] { Room(true, "", 1), Room(false, "", 0, 2), Room(false, "", 1) }, battle, Event(MazeEventType.Trap));
 		Enter("Crypt");
+		Warrior.hpTarget = 30;
 
 		maze.GoToRoom(1);
 		Until(() => AlertWindow.alertCount == 1);
@@ -425,10 +437,10 @@ public class MazeTests : GameTestBase
 		Window<AlertWindow>().Close();
 		Until(() => Game.monsterSlots.Count > 0 && MasterManager.Instance._isAvailable);
 		Assert.Equal(3, Game.monsterSlots.Count);
-		Assert.Equal(9, maze.rooms[1].roomType);
+		Until(() => Warrior.hpTarget == 42 && maze.rooms[1].roomType == 9);
 
 		maze.GoToRoom(2);
-		Until(() => Warrior.hpTarget < 60);
+		Until(() => Warrior.hpTarget < 42);
 		Assert.Equal(1, maze.rooms[2].roomType);
 	}
 
