@@ -734,9 +734,7 @@ namespace PopsApi {
 
             } else {
 
-                // The message field is an IntPtr, so this concatenation logs the pointer value,
-                // not the text. The readable message goes into the exception on the next line.
-                Log("Account connections failed with message: " + result.message);
+                Log("Account connections failed with message: " + Marshal.PtrToStringAnsi(result.message));
 
                 ApplicationException _ex = new ApplicationException(Marshal.PtrToStringAnsi(result.message));
 
@@ -1134,7 +1132,7 @@ namespace PopsApi {
             var _res = new PopsApiAsyncResult();            
 
             // A task id is pushed even when validation fails below. In that case the entry is
-            // never popped, because no native call is made.
+            // popped there, because no native call is made.
             var _taskId = PushTask(_res);
 
             // At least one field must be non-null. An empty string counts as provided. The service
@@ -1144,6 +1142,7 @@ namespace PopsApi {
                 && country == null && phone == null && language == null && dateOfBirth == null) {
                     // This fails synchronously by completing the result with an exception at once,
                     // so End* raises it just as it does for server errors.
+                    PopTask(_taskId);
                     _res.Result = new ApplicationException("No values set, at least one detail must be provided to update");
                     _res.SetCompleted();
 

@@ -602,8 +602,8 @@ namespace PopsApi
                 {
                     FileStream stream;
                     // Only these five mode strings are accepted; any other mode throws and the
-                    // open yields IntPtr.Zero. "wb+" and "rwb+" open with FileMode.Append, so
-                    // writes go to the end of an existing file.
+                    // open yields IntPtr.Zero. "wb+" opens with FileMode.Append and "rwb+" at the
+                    // end, so writes go to the end of an existing file.
                     if (mode == "rb")
                         stream = File.Open(filename, FileMode.Open, FileAccess.Read);
                     else if (mode == "wb")
@@ -613,7 +613,10 @@ namespace PopsApi
                     else if (mode == "wb+")
                         stream = File.Open(filename, FileMode.Append, FileAccess.Write);
                     else if (mode == "rwb+")
-                        stream = File.Open(filename, FileMode.Append, FileAccess.ReadWrite);
+                    {
+                        stream = File.Open(filename, FileMode.OpenOrCreate, FileAccess.ReadWrite);
+                        stream.Seek(0, SeekOrigin.End);
+                    }
                     else
                         throw new ApplicationException("Unsupported file action: '" + mode + "'");
 
@@ -736,11 +739,11 @@ namespace PopsApi
         {
             try
             {
-                Marshal.FreeHGlobal(filePtr);
                 FileStream stream = openFiles[filePtr];
 
                 stream.Close();
                 openFiles.Remove(filePtr);
+                Marshal.FreeHGlobal(filePtr);
 
                 return 0;
             }

@@ -249,14 +249,16 @@ namespace PopsApi
 		/// <summary>
 		/// Builds a native array of ANSI string pointers, laid out like a char* array. Both the
 		/// array and each string come from the unmanaged heap via AllocHGlobal and
-		/// StringToHGlobalAnsi.
+		/// StringToHGlobalAnsi, and are added to memToFree for the caller to release once the
+		/// native call has returned.
 		/// </summary>
-		private IntPtr extTagsToIntPtr(ICollection<string> tags)
+		private IntPtr extTagsToIntPtr(ICollection<string> tags, ICollection<IntPtr> memToFree)
 		{
 			Int32 sizeOfTags = Marshal.SizeOf( typeof( IntPtr ) );
 			// With 8-byte pointers and three tags this is 24 bytes. An empty collection asks for a
 			// zero-byte block.
 			IntPtr intTags = System.Runtime.InteropServices.Marshal.AllocHGlobal( ( sizeOfTags * tags.Count ) );
+			memToFree.Add( intTags );
 
 			int index = 0;
 			foreach ( string tag in tags )
@@ -265,6 +267,7 @@ namespace PopsApi
 				// three 8-byte slots sit at 0, 8 and 16.
 				IntPtr curTag = new IntPtr( intTags.ToInt64() + index );
 				IntPtr curTagPtr = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi( tag );
+				memToFree.Add( curTagPtr );
 				// Writes the string's address into the slot. The final false means the slot's
 				// earlier contents are not treated as a structure to release first.
 				System.Runtime.InteropServices.Marshal.StructureToPtr( curTagPtr, curTag, false );
@@ -279,16 +282,20 @@ namespace PopsApi
 		{	
 			PopsApiAsyncResult ret = new PopsApiAsyncResult();
 			IntPtr taskId = PushTask(ret);		
+			List<IntPtr> freeMemory = new List<IntPtr>();
 			// tags must not be null, because both the array builder and _TagCount read tags.Count.
 			POPS_SModsCountDesc intDesc = new POPS_SModsCountDesc
 			{
 				_Query = modCountDesc.searchQuery,
 				_Author = modCountDesc.author,
 				_RequiredVersion = modCountDesc.requiredVersion,
-				_Tags = extTagsToIntPtr(modCountDesc.tags),
+				_Tags = extTagsToIntPtr(modCountDesc.tags, freeMemory),
 				_TagCount = modCountDesc.tags.Count
 			};
 			POPS_ModsCount(ctx, ref intDesc, taskId, _ModsCountCallback);
+			foreach(var pMem in freeMemory) {
+				Marshal.FreeHGlobal(pMem);
+			}
 			return ret;
 		}
 
@@ -408,6 +415,7 @@ namespace PopsApi
 		{	
 			PopsApiAsyncResult ret = new PopsApiAsyncResult();
 			IntPtr taskId = PushTask(ret);		
+			List<IntPtr> freeMemory = new List<IntPtr>();
 			// The tag array is built from modSearchDesc.tags, which must not be null. Page and
 			// page size are passed through unchanged.
 			POPS_SModsSearchDesc intDesc = new POPS_SModsSearchDesc
@@ -417,12 +425,15 @@ namespace PopsApi
 				_RequiredVersion = modSearchDesc.requiredVersion,
 				_SortBy = modSearchDesc.sortBy,
 				_OrderBy = modSearchDesc.orderBy,
-				_Tags = extTagsToIntPtr(modSearchDesc.tags),
+				_Tags = extTagsToIntPtr(modSearchDesc.tags, freeMemory),
 				_TagCount = modSearchDesc.tags.Count,
 				_Page = modSearchDesc.page,
 				_PageSize = modSearchDesc.pageSize
 			};
 			POPS_ModsSearch(ctx, ref intDesc, taskId, _ModsSearchCallback);
+			foreach(var pMem in freeMemory) {
+				Marshal.FreeHGlobal(pMem);
+			}
 			return ret;
 		}
 

@@ -735,16 +735,19 @@ namespace PopsApi {
 
 		/// <summary>
 		/// Builds a native array of ANSI string pointers, one per name, in collection order. An
-		/// empty collection gives a zero-length allocation.
+		/// empty collection gives a zero-length allocation. The array and the strings are added to
+		/// memToFree, and the caller releases them once the native call has returned.
 		/// </summary>
-		private IntPtr extImageToIntPtr(ICollection<string> imageNames) {
+		private IntPtr extImageToIntPtr(ICollection<string> imageNames, ICollection<IntPtr> memToFree) {
 			int size = Marshal.SizeOf(typeof(IntPtr));
 			IntPtr outImages = Marshal.AllocHGlobal(size * imageNames.Count);
+			memToFree.Add(outImages);
 
 			int c = 0;
 			foreach (var image in imageNames) {
 				IntPtr pImage = new IntPtr(outImages.ToInt64() + c);
 				IntPtr pString = Marshal.StringToHGlobalAnsi(image);
+				memToFree.Add(pString);
 				// Writes the string's address into the slot. The string's own memory is a separate
 				// allocation from the array.
 				Marshal.StructureToPtr(pString, pImage, false);
@@ -794,12 +797,12 @@ namespace PopsApi {
 			// has no other way to know the length. The tags, screenshotNames,
 			// descriptionImageNames and dependencies collections must be non-null, or .Count
 			// throws after the task has already been pushed.
-			desc._Tags = extTagsToIntPtr(modPublishModDesc.tags);
+			desc._Tags = extTagsToIntPtr(modPublishModDesc.tags, freeMemory);
 			desc._TagCount = modPublishModDesc.tags.Count;
 			desc._Thumbnail = modPublishModDesc.thumbnail;
-			desc._ScreenshotNames = extImageToIntPtr(modPublishModDesc.screenshotNames);
+			desc._ScreenshotNames = extImageToIntPtr(modPublishModDesc.screenshotNames, freeMemory);
 			desc._ScreenshotNamesCount = modPublishModDesc.screenshotNames.Count;
-			desc._DescriptionImageNames = extImageToIntPtr(modPublishModDesc.descriptionImageNames);
+			desc._DescriptionImageNames = extImageToIntPtr(modPublishModDesc.descriptionImageNames, freeMemory);
 			desc._DescriptionImageNamesCount = modPublishModDesc.descriptionImageNames.Count;
 			desc._BackgroundColor = modPublishModDesc.backgroundColor;
 			desc._Dependencies = extDependencyEntryToIntPtr(modPublishModDesc.dependencies, freeMemory);

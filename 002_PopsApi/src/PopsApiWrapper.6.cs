@@ -637,6 +637,9 @@ namespace PopsApi
       // the same collection.
       POPS_KVStorageWrite(ctx, entriesPtr, entries.Count, taskId, _KVStorageCallback);
 
+      // The key and value strings that StructureToPtr made for each entry are released first.
+      for (var offset = 0; offset < entriesSize; offset += stride)
+        Marshal.DestroyStructure(new IntPtr(entriesPtr.ToInt64() + offset), typeof(POPS_SStorageEntry));
       alloc.Free();
 
       return asyncResult;

@@ -15,6 +15,14 @@ public class SocialTests
 		Assert.True(done(), "listener not called");
 	}
 
+	// Native code keeps the listeners' callbacks: a collection must not free them.
+	static void Collect()
+	{
+		GC.Collect();
+		GC.WaitForPendingFinalizers();
+		GC.Collect();
+	}
+
 	static string Room() { return "room-" + Guid.NewGuid().ToString("N"); }
 
 	static ConcurrentQueue<W.SocialListenMessagesResult> ListenMessages(W api)
@@ -31,6 +39,7 @@ public class SocialTests
 		var api = s.Api;
 		var status = new ConcurrentQueue<W.SocialConnectionStatus>();
 		api.SocialListenStatus(st => { status.Enqueue(st); return 1; });
+		Collect();
 		s.CreateAndLogin();
 		Assert.True(Support.Wait(api.BeginSocialConnect(), api.EndSocialConnect));
 		api.SocialDisconnect();
@@ -113,6 +122,7 @@ public class SocialTests
 		var messages = ListenMessages(api);
 		var presence = new ConcurrentQueue<W.SocialListenPresenceResult>();
 		api.SocialListenPresence(p => { presence.Enqueue(p); return 1; });
+		Collect();
 		Support.Wait(api.BeginSocialConnect(), api.EndSocialConnect);
 		Assert.Equal(room, Support.Wait(api.BeginSocialJoinRoomConnect(room, "ann"), api.EndSocialJoinRoom));
 		api.SocialSendMessageToRoom("hello", room);
