@@ -97,7 +97,7 @@ public class Maze : Dungeon
 			roomIndex = 0;
 		}
 
-		MazeScreen screen = ((GameObject)ScreenHelper.Instance.GetScreen("Panel-Maze")).GetComponent<MazeScreen>();
+		MazeScreen screen = ScreenHelper.Instance.GetScreen("Panel-Maze").GetComponent<MazeScreen>();
 		MazeRoomsHelper mazeHelper = screen.mazes.Find(X => X.mazeName == CurrentLevelName());
 
 		// NEW MAZE ENTERED
@@ -257,7 +257,7 @@ public class Maze : Dungeon
 	{
 		GameManager.Instance.place = nearbyPlaces[0];
 		SaveManager.Instance.SaveGameStats();
-		MazeScreen screen = ((GameObject)ScreenHelper.Instance.GetScreen("Panel-Maze")).GetComponent<MazeScreen>();
+		MazeScreen screen = ScreenHelper.Instance.GetScreen("Panel-Maze").GetComponent<MazeScreen>();
 		screen.ClearMazeInformations();
 	}
 
@@ -286,7 +286,7 @@ public class Maze : Dungeon
 		// or loads a saved helper.
 		Start();
 
-		MazeScreen screen = ((GameObject)ScreenHelper.Instance.GetScreen("Panel-Maze")).GetComponent<MazeScreen>();
+		MazeScreen screen = ScreenHelper.Instance.GetScreen("Panel-Maze").GetComponent<MazeScreen>();
 
 		MazeRoomsHelper mazeHelper = screen.mazes.Find(X => X.mazeName == CurrentLevelName());
 
@@ -542,9 +542,9 @@ public class Maze : Dungeon
 		if (mazeEvents[eventId].mazeRewardType == MazeRewardType.XP)
 		{
 			MediaLibrary.Instance.PlayMusic("music_victory-intro", false);
-			((VictoryScreen)((GameObject)ScreenHelper.Instance.GetScreen("Panel-Victory")).GetComponent("VictoryScreen")).SetScreen(mazeEvents[eventId].rewardAttribute1, "0", 0, 0, itemsDropped);
+			((VictoryScreen)ScreenHelper.Instance.GetScreen("Panel-Victory").GetComponent("VictoryScreen")).SetScreen(mazeEvents[eventId].rewardAttribute1, "0", 0, 0, itemsDropped);
 			
-			while (((GameObject)ScreenHelper.Instance.GetScreen("Panel-Victory")).active)
+			while (ScreenHelper.Instance.GetScreen("Panel-Victory").active)
 			{
 				yield return 1;
 			}
@@ -556,9 +556,9 @@ public class Maze : Dungeon
 		else if (mazeEvents[eventId].mazeRewardType == MazeRewardType.Gold)
 		{
 			MediaLibrary.Instance.PlayMusic("music_victory-intro", false);
-			((VictoryScreen)((GameObject)ScreenHelper.Instance.GetScreen("Panel-Victory")).GetComponent("VictoryScreen")).SetScreen("0", "0", int.Parse(mazeEvents[eventId].rewardAttribute1), 0, itemsDropped);
+			((VictoryScreen)ScreenHelper.Instance.GetScreen("Panel-Victory").GetComponent("VictoryScreen")).SetScreen("0", "0", int.Parse(mazeEvents[eventId].rewardAttribute1), 0, itemsDropped);
 			
-			while (((GameObject)ScreenHelper.Instance.GetScreen("Panel-Victory")).active)
+			while (ScreenHelper.Instance.GetScreen("Panel-Victory").active)
 			{
 				yield return 1;
 			}
@@ -585,9 +585,9 @@ public class Maze : Dungeon
 			}
 			
 			MediaLibrary.Instance.PlayMusic("music_victory-intro", false);
-			((VictoryScreen)((GameObject)ScreenHelper.Instance.GetScreen("Panel-Victory")).GetComponent("VictoryScreen")).SetScreen("0", "0", 0, 0, itemsDropped);
+			((VictoryScreen)ScreenHelper.Instance.GetScreen("Panel-Victory").GetComponent("VictoryScreen")).SetScreen("0", "0", 0, 0, itemsDropped);
 			
-			while (((GameObject)ScreenHelper.Instance.GetScreen("Panel-Victory")).active)
+			while (ScreenHelper.Instance.GetScreen("Panel-Victory").active)
 			{
 				yield return 1;
 			}
@@ -661,11 +661,11 @@ public class Maze : Dungeon
 				ChatManager.Instance.RandomChat(ChatCategory.DungeonKey, 1f);
 				yield return new WaitForSeconds(2f);
 
-				((GameObject)ScreenHelper.Instance.GetScreen("Panel-DungeonFoundKey")).SetActiveRecursively(true);
+				ScreenHelper.Instance.GetScreen("Panel-DungeonFoundKey").SetActiveRecursively(true);
 				foundKey = true;
 				MediaLibrary.Instance.PlayMusic("music_victory-intro", false);
 
-				while (((GameObject)ScreenHelper.Instance.GetScreen("Panel-DungeonFoundKey")).active)
+				while (ScreenHelper.Instance.GetScreen("Panel-DungeonFoundKey").active)
 				{
 					yield return 0;
 				}
@@ -707,7 +707,7 @@ public class Maze : Dungeon
 		// RANDOM ROOM
 		else if (currentRoom.roomType == 0)
 		{
-			((GameObject)ScreenHelper.Instance.GetScreen("Panel-DungeonRandom")).SetActiveRecursively(true);
+			ScreenHelper.Instance.GetScreen("Panel-DungeonRandom").SetActiveRecursively(true);
 			Random.seed = (int)Time.realtimeSinceStartup * 1;
 			
 			// The d20 roll plus the SP bonus picks the room's content: 4 or less is a trap, 5 to
@@ -725,9 +725,9 @@ public class Maze : Dungeon
 			// TRAP
 			if (rand <= 4)
 			{
-				((GameObject)ScreenHelper.Instance.GetScreen("Panel-DungeonRandom")).SendMessage("Show", "trap");
+				ScreenHelper.Instance.GetScreen("Panel-DungeonRandom").SendMessage("Show", "trap");
 				yield return new WaitForSeconds(2f);
-				((GameObject)ScreenHelper.Instance.GetScreen("Panel-DungeonRandom")).SetActiveRecursively(false);
+				ScreenHelper.Instance.GetScreen("Panel-DungeonRandom").SetActiveRecursively(false);
 
 				yield return StartCoroutine(Trap(rand));
 			}
@@ -735,9 +735,9 @@ public class Maze : Dungeon
 			else if (rand <= 15)
 			{
 				currentRoom.roomType = 2;
-				((GameObject)ScreenHelper.Instance.GetScreen("Panel-DungeonRandom")).SendMessage("Show", "monster");
+				ScreenHelper.Instance.GetScreen("Panel-DungeonRandom").SendMessage("Show", "monster");
 				yield return new WaitForSeconds(2f);
-				((GameObject)ScreenHelper.Instance.GetScreen("Panel-DungeonRandom")).SetActiveRecursively(false);
+				ScreenHelper.Instance.GetScreen("Panel-DungeonRandom").SetActiveRecursively(false);
 				
 				BattleManager.Instance.ClearMonsters();
 
@@ -798,9 +798,9 @@ public class Maze : Dungeon
 			else if (rand <= 18)
 			{
 				currentRoom.roomType = 3;
-				((GameObject)ScreenHelper.Instance.GetScreen("Panel-DungeonRandom")).SendMessage("Show", "empty");
+				ScreenHelper.Instance.GetScreen("Panel-DungeonRandom").SendMessage("Show", "empty");
 				yield return new WaitForSeconds(2f);
-				((GameObject)ScreenHelper.Instance.GetScreen("Panel-DungeonRandom")).SetActiveRecursively(false);
+				ScreenHelper.Instance.GetScreen("Panel-DungeonRandom").SetActiveRecursively(false);
 				
 				ChatManager.Instance.RandomChat(ChatCategory.DungeonHeal, 1f);
 				yield return new WaitForSeconds(1.5f);
@@ -815,9 +815,9 @@ public class Maze : Dungeon
 			else
 			{
 				currentRoom.roomType = 4;
-				((GameObject)ScreenHelper.Instance.GetScreen("Panel-DungeonRandom")).SendMessage("Show", "treasure");
+				ScreenHelper.Instance.GetScreen("Panel-DungeonRandom").SendMessage("Show", "treasure");
 				yield return new WaitForSeconds(2f);
-				((GameObject)ScreenHelper.Instance.GetScreen("Panel-DungeonRandom")).SetActiveRecursively(false);
+				ScreenHelper.Instance.GetScreen("Panel-DungeonRandom").SetActiveRecursively(false);
 				
 				float randTreasure = Random.Range(0f, 1f);
 				
@@ -853,8 +853,8 @@ public class Maze : Dungeon
 						GameManager.Instance.GainGold(Mathf.CeilToInt(goldGained), true);
 					}
 					
-					((GameObject)ScreenHelper.Instance.GetScreen("Panel-DungeonTreasure")).SetActiveRecursively(true);
-					((DungeonTreasureScreen)((GameObject)ScreenHelper.Instance.GetScreen("Panel-DungeonTreasure")).GetComponent("DungeonTreasureScreen")).Show(Mathf.RoundToInt(goldGained), item);
+					ScreenHelper.Instance.GetScreen("Panel-DungeonTreasure").SetActiveRecursively(true);
+					((DungeonTreasureScreen)ScreenHelper.Instance.GetScreen("Panel-DungeonTreasure").GetComponent("DungeonTreasureScreen")).Show(Mathf.RoundToInt(goldGained), item);
 				}
 				else
 				{
@@ -862,8 +862,8 @@ public class Maze : Dungeon
 					yield return new WaitForSeconds(1.5f);
 					
 					currentRoom.roomType = 5;
-					((EnchanterScreen)((GameObject)ScreenHelper.Instance.GetScreen("Panel-Enchanter")).GetComponent("EnchanterScreen")).specialItems.AddRange(uniqueItems);
-					((GameObject)ScreenHelper.Instance.GetScreen("Panel-Enchanter")).SetActiveRecursively(true);
+					((EnchanterScreen)ScreenHelper.Instance.GetScreen("Panel-Enchanter").GetComponent("EnchanterScreen")).specialItems.AddRange(uniqueItems);
+					ScreenHelper.Instance.GetScreen("Panel-Enchanter").SetActiveRecursively(true);
 					MetricsManager.Instance.SendData("Dungeon", "UniqueSellerFound");
 				}
 			}
@@ -871,8 +871,8 @@ public class Maze : Dungeon
 		else if (currentRoom.roomType == 5)
 		{
 			yield return new WaitForSeconds(1f);
-			((EnchanterScreen)((GameObject)ScreenHelper.Instance.GetScreen("Panel-Enchanter")).GetComponent("EnchanterScreen")).specialItems.AddRange(uniqueItems);
-			((GameObject)ScreenHelper.Instance.GetScreen("Panel-Enchanter")).SetActiveRecursively(true);
+			((EnchanterScreen)ScreenHelper.Instance.GetScreen("Panel-Enchanter").GetComponent("EnchanterScreen")).specialItems.AddRange(uniqueItems);
+			ScreenHelper.Instance.GetScreen("Panel-Enchanter").SetActiveRecursively(true);
 		}
 		
 		MasterManager.Instance._isAvailable = true;

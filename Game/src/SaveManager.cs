@@ -60,7 +60,7 @@ public class SaveManager : MonoBehaviour
 
 		// The saved room is where an entered maze resumes. A teleport inside the maze, while the
 		// maze screen still shows rooms, has already set the room the party arrives in.
-		if (((GameObject)ScreenHelper.Instance.GetScreen("Panel-Maze")).GetComponent<MazeScreen>().shownRooms.Count == 0)
+		if (ScreenHelper.Instance.GetScreen("Panel-Maze").GetComponent<MazeScreen>().shownRooms.Count == 0)
 		{
 			maze.roomIndex = Crypt.Instance.getInt(key + levelName + "CurrentRoom", maze.roomIndex);
 		}
