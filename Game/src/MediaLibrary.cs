@@ -92,7 +92,7 @@ public class MediaLibrary : MonoBehaviour
 		// stop or destroy it.
 		GameObject audioContainer = new GameObject(audio.name);
 		
-		AudioSource audioSource = audioContainer.AddComponent<AudioSource>() as AudioSource;
+		AudioSource audioSource = audioContainer.AddComponent<AudioSource>();
 		audioSource.clip = audio;
 		audioSource.volume = this.soundVolume;
 		audioSource.loop = true;
@@ -112,7 +112,7 @@ public class MediaLibrary : MonoBehaviour
 		}
 		
 		GameObject audioContainer = new GameObject(audio.name);
-		AudioSource audioSource = audioContainer.AddComponent<AudioSource>() as AudioSource;		
+		AudioSource audioSource = audioContainer.AddComponent<AudioSource>();		
 		audioSource.clip = audio;
 		audioSource.volume = this.soundVolume;
 		audioSource.loop = false;
@@ -153,7 +153,7 @@ public class MediaLibrary : MonoBehaviour
 		
 		GameObject audioContainer = new GameObject(audio.name);
 		
-		AudioSource audioSource = audioContainer.AddComponent<AudioSource>() as AudioSource;
+		AudioSource audioSource = audioContainer.AddComponent<AudioSource>();
 		audioSource.clip = audio;
 		audioSource.volume = this.soundVolume;
 		// The clip loops only when the requested duration is longer than the clip, so a 3 s
@@ -220,7 +220,7 @@ public class MediaLibrary : MonoBehaviour
 		AudioClip song = this.GetAudio(name);
 		
 		GameObject gameObj = new GameObject(song.name);
-		AudioSource audioSource = gameObj.AddComponent<AudioSource>() as AudioSource;
+		AudioSource audioSource = gameObj.AddComponent<AudioSource>();
 		audioSource.clip = song;
 		audioSource.loop = loop;
 		audioSource.volume = 0;
