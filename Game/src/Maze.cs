@@ -488,10 +488,10 @@ public class Maze : Dungeon
 			// IS A REWARD WITH TRAP
 			else if (mazeEvents[eventId].mazeEventType == MazeEventType.Trap)
 			{
-				// Casting before multiplying truncates the real time to whole seconds, so entries
+				// Casting truncates the real time to whole seconds, so entries
 				// within the same second get the same seed. Range(1, 5) returns 1 to 4, and in
 				// Trap, 4 is fire, 3 is poison and anything else is the mace.
-				Random.seed = (int)Time.realtimeSinceStartup * 1;
+				Random.seed = (int)Time.realtimeSinceStartup;
 				int rand = Random.Range(1, 5);
 
 				yield return StartCoroutine(Trap(rand));
@@ -708,7 +708,7 @@ public class Maze : Dungeon
 		else if (currentRoom.roomType == 0)
 		{
 			ScreenHelper.Instance.GetScreen("Panel-DungeonRandom").SetActiveRecursively(true);
-			Random.seed = (int)Time.realtimeSinceStartup * 1;
+			Random.seed = (int)Time.realtimeSinceStartup;
 			
 			// The d20 roll plus the SP bonus picks the room's content: 4 or less is a trap, 5 to
 			// 15 a battle, 16 to 18 healing, and above that treasure. For example, a roll of 14
