@@ -131,7 +131,7 @@ public class Maze : Dungeon
 
 			// A single random start index is shared by key placement and event placement. Each
 			// search walks forward cyclically from it until a suitable room is found.
-			int randomSeed = Random.Range(0, rooms.Count);
+			int randomRoom = Random.Range(0, rooms.Count);
 
 			// DEFINE A KEY ROOM
 			if (GameManager.Instance.currentQuest == null || !CheckCurrenQuestLine())
@@ -154,16 +154,16 @@ public class Maze : Dungeon
 						eventRooms = new List<int>();
 					}
 
-					if (!rooms[randomSeed].isEntrance && rooms[randomSeed].bossName.Length == 0 && !eventRooms.Contains(randomSeed))
+					if (!rooms[randomRoom].isEntrance && rooms[randomRoom].bossName.Length == 0 && !eventRooms.Contains(randomRoom))
 					{
-						rooms[randomSeed].isKey = true;
+						rooms[randomRoom].isKey = true;
 						break;
 					}
 					else
 					{
 						// Mathf.Repeat wraps the index around. For example, with 10 rooms, index 9
 						// becomes 0.
-						randomSeed = (int)Mathf.Repeat(randomSeed + 1, rooms.Count);
+						randomRoom = (int)Mathf.Repeat(randomRoom + 1, rooms.Count);
 					}
 				}
 			}
@@ -176,13 +176,13 @@ public class Maze : Dungeon
 				// loop never ends.
 				while(mazeEvents.Count != eventRooms.Count)
 				{
-					if(!rooms[randomSeed].isEntrance && !rooms[randomSeed].isKey && rooms[randomSeed].bossName.Length == 0 && !eventRooms.Contains(randomSeed))
+					if(!rooms[randomRoom].isEntrance && !rooms[randomRoom].isKey && rooms[randomRoom].bossName.Length == 0 && !eventRooms.Contains(randomRoom))
 					{
-						eventRooms.Add(randomSeed);
+						eventRooms.Add(randomRoom);
 					}
 					else
 					{
-						randomSeed = (int)Mathf.Repeat(randomSeed + 1, rooms.Count);
+						randomRoom = (int)Mathf.Repeat(randomRoom + 1, rooms.Count);
 					}
 				}
 			}
