@@ -279,9 +279,9 @@ public class PlayerCharacter : Character {
 		underCover = true;
 		
 		// set color
-		UISprite[] sl1 = GetComponentsInChildren<UISprite>();
-		foreach (UISprite sprite1 in sl1) {
-			sprite1.color = new Color(0.5f, 0.5f, 0.5f, 0.8f);
+		UISprite[] sprites = GetComponentsInChildren<UISprite>();
+		foreach (UISprite sprite in sprites) {
+			sprite.color = new Color(0.5f, 0.5f, 0.5f, 0.8f);
 		}		
 		
 		// Warns when every player is under cover. Monsters then ignore cover when picking targets.
@@ -297,9 +297,9 @@ public class PlayerCharacter : Character {
 	public void StopCover() {
 		underCover = false;
 				
-		UISprite[] sl1 = GetComponentsInChildren<UISprite>();
-		foreach (UISprite sprite1 in sl1) {
-			sprite1.color = new Color(1, 1, 1, 1f);
+		UISprite[] sprites = GetComponentsInChildren<UISprite>();
+		foreach (UISprite sprite in sprites) {
+			sprite.color = new Color(1, 1, 1, 1f);
 		}		
 	}
 
