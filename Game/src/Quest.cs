@@ -826,44 +826,44 @@ public class Quest : MonoBehaviour {
 
 	public void PopulateChat()
 	{
-		string sheetName = this.SheetName;
+		string sheet = this.SheetName;
 
-		string word1 = Language.Get(QuestNameId() + "_" + "Title",sheetName);
+		string word1 = Language.Get(QuestNameId() + "_" + "Title",sheet);
 		if(!word1.Contains("#!#"))
 		{
 			questName = word1;
 		}
 		
 		PopulateChatType(chatInitial,"Initial",ref teleportInitial,ref teleportInitialIndex);
-		word1 = Language.Get(QuestNameId() + "_" + "Initial",sheetName);
+		word1 = Language.Get(QuestNameId() + "_" + "Initial",sheet);
 		if(!word1.Contains("#!#"))
 		{
 			storyInitial = word1;
-			storyInitialSpeaker = Language.GetFromCache(LanguageCode.AA, QuestNameId() + "_" + "Initial",sheetName);
+			storyInitialSpeaker = Language.GetFromCache(LanguageCode.AA, QuestNameId() + "_" + "Initial",sheet);
 		}
 		
 		PopulateChatType(chatMiddle,"Middle");
-		word1 = Language.Get(QuestNameId() + "_" + "Middle",sheetName);
+		word1 = Language.Get(QuestNameId() + "_" + "Middle",sheet);
 		if(!word1.Contains("#!#"))
 		{
 			storyMiddle = word1;
-			storyMiddleSpeaker = Language.GetFromCache(LanguageCode.AA, QuestNameId() + "_" + "Middle",sheetName);
+			storyMiddleSpeaker = Language.GetFromCache(LanguageCode.AA, QuestNameId() + "_" + "Middle",sheet);
 		}
 		
 		PopulateChatType(chatEnd,"End",ref teleportWin,ref teleportWinIndex);
-		word1 = Language.Get(QuestNameId() + "_" + "End",sheetName);
+		word1 = Language.Get(QuestNameId() + "_" + "End",sheet);
 		if(!word1.Contains("#!#"))
 		{
 			storyEnd = word1;
-			storyEndSpeaker = Language.GetFromCache(LanguageCode.AA, QuestNameId() + "_" + "End",sheetName);
+			storyEndSpeaker = Language.GetFromCache(LanguageCode.AA, QuestNameId() + "_" + "End",sheet);
 		}
 		
 		PopulateChatType(chatFailed,"Failed",ref teleportLose,ref teleportLoseIndex);
-		word1 = Language.Get(QuestNameId() + "_" + "Failed",sheetName);
+		word1 = Language.Get(QuestNameId() + "_" + "Failed",sheet);
 		if(!word1.Contains("#!#"))
 		{
 			storyFailed = word1;
-			storyFailedSpeaker = Language.GetFromCache(LanguageCode.AA, QuestNameId() + "_" + "Failed",sheetName);
+			storyFailedSpeaker = Language.GetFromCache(LanguageCode.AA, QuestNameId() + "_" + "Failed",sheet);
 		}
 	}
 
@@ -877,9 +877,9 @@ public class Quest : MonoBehaviour {
 
 	public void PopulateChatType(List<Chat> list, string chatType, ref string teleportPlace, ref int teleportIndex)
 	{
-		string sheetName = this.SheetName;
+		string sheet = this.SheetName;
 		
-		string word = Language.Get(QuestNameId() + "_" + chatType + "_1",sheetName);
+		string word = Language.Get(QuestNameId() + "_" + chatType + "_1",sheet);
 		if(!word.Contains("#!#"))
 		{
 			// The list is only replaced when line 1 exists. Otherwise the inspector-set chat is
@@ -893,15 +893,15 @@ public class Quest : MonoBehaviour {
 				// Keys run Name_Type_1, _2, and so on until the first missing one. A gap in the
 				// numbering ends the chat there.
 				string realtiveKey = (QuestNameId() + "_" + chatType + "_" + index);
-				word = Language.Get(realtiveKey,sheetName);
+				word = Language.Get(realtiveKey,sheet);
 				if(word.Contains("#!#"))
 				{
 					break;
 				}
 				
-				string npc = Language.GetFromCache(LanguageCode.AA, realtiveKey, sheetName);
-				string speakerString = Language.GetFromCache(LanguageCode.AB, realtiveKey, sheetName);
-				string actionString = Language.GetFromCache(LanguageCode.AS, realtiveKey, sheetName);
+				string npc = Language.GetFromCache(LanguageCode.AA, realtiveKey, sheet);
+				string speakerString = Language.GetFromCache(LanguageCode.AB, realtiveKey, sheet);
+				string actionString = Language.GetFromCache(LanguageCode.AS, realtiveKey, sheet);
 				if(!actionString.Contains("#!#") && actionString.Length > 0)
 				{
 					// The last line with an action cell wins. teleportIndex is zero-based.
@@ -909,7 +909,7 @@ public class Quest : MonoBehaviour {
 					teleportIndex = index - 1;
 				}
 				
-				word = Language.Get(realtiveKey, sheetName);
+				word = Language.Get(realtiveKey, sheet);
 				
 				Chat c = new Chat();
 				c.text = word;
