@@ -892,16 +892,16 @@ public class Quest : MonoBehaviour {
 			{
 				// Keys run Name_Type_1, _2, and so on until the first missing one. A gap in the
 				// numbering ends the chat there.
-				string realtiveKey = (QuestNameId() + "_" + chatType + "_" + index);
-				word = Language.Get(realtiveKey,sheet);
+				string relativeKey = (QuestNameId() + "_" + chatType + "_" + index);
+				word = Language.Get(relativeKey,sheet);
 				if(word.Contains("#!#"))
 				{
 					break;
 				}
 				
-				string npc = Language.GetFromCache(LanguageCode.AA, realtiveKey, sheet);
-				string speakerString = Language.GetFromCache(LanguageCode.AB, realtiveKey, sheet);
-				string actionString = Language.GetFromCache(LanguageCode.AS, realtiveKey, sheet);
+				string npc = Language.GetFromCache(LanguageCode.AA, relativeKey, sheet);
+				string speakerString = Language.GetFromCache(LanguageCode.AB, relativeKey, sheet);
+				string actionString = Language.GetFromCache(LanguageCode.AS, relativeKey, sheet);
 				if(!actionString.Contains("#!#") && actionString.Length > 0)
 				{
 					// The last line with an action cell wins. teleportIndex is zero-based.
@@ -909,7 +909,7 @@ public class Quest : MonoBehaviour {
 					teleportIndex = index - 1;
 				}
 				
-				word = Language.Get(realtiveKey, sheet);
+				word = Language.Get(relativeKey, sheet);
 				
 				Chat c = new Chat();
 				c.text = word;
