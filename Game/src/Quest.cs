@@ -828,41 +828,41 @@ public class Quest : MonoBehaviour {
 	{
 		string sheet = this.SheetName;
 
-		string word1 = Language.Get(QuestNameId() + "_" + "Title",sheet);
-		if(!word1.Contains("#!#"))
+		string word = Language.Get(QuestNameId() + "_" + "Title",sheet);
+		if(!word.Contains("#!#"))
 		{
-			questName = word1;
+			questName = word;
 		}
 		
 		PopulateChatType(chatInitial,"Initial",ref teleportInitial,ref teleportInitialIndex);
-		word1 = Language.Get(QuestNameId() + "_" + "Initial",sheet);
-		if(!word1.Contains("#!#"))
+		word = Language.Get(QuestNameId() + "_" + "Initial",sheet);
+		if(!word.Contains("#!#"))
 		{
-			storyInitial = word1;
+			storyInitial = word;
 			storyInitialSpeaker = Language.GetFromCache(LanguageCode.AA, QuestNameId() + "_" + "Initial",sheet);
 		}
 		
 		PopulateChatType(chatMiddle,"Middle");
-		word1 = Language.Get(QuestNameId() + "_" + "Middle",sheet);
-		if(!word1.Contains("#!#"))
+		word = Language.Get(QuestNameId() + "_" + "Middle",sheet);
+		if(!word.Contains("#!#"))
 		{
-			storyMiddle = word1;
+			storyMiddle = word;
 			storyMiddleSpeaker = Language.GetFromCache(LanguageCode.AA, QuestNameId() + "_" + "Middle",sheet);
 		}
 		
 		PopulateChatType(chatEnd,"End",ref teleportWin,ref teleportWinIndex);
-		word1 = Language.Get(QuestNameId() + "_" + "End",sheet);
-		if(!word1.Contains("#!#"))
+		word = Language.Get(QuestNameId() + "_" + "End",sheet);
+		if(!word.Contains("#!#"))
 		{
-			storyEnd = word1;
+			storyEnd = word;
 			storyEndSpeaker = Language.GetFromCache(LanguageCode.AA, QuestNameId() + "_" + "End",sheet);
 		}
 		
 		PopulateChatType(chatFailed,"Failed",ref teleportLose,ref teleportLoseIndex);
-		word1 = Language.Get(QuestNameId() + "_" + "Failed",sheet);
-		if(!word1.Contains("#!#"))
+		word = Language.Get(QuestNameId() + "_" + "Failed",sheet);
+		if(!word.Contains("#!#"))
 		{
-			storyFailed = word1;
+			storyFailed = word;
 			storyFailedSpeaker = Language.GetFromCache(LanguageCode.AA, QuestNameId() + "_" + "Failed",sheet);
 		}
 	}
