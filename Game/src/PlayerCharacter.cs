@@ -364,9 +364,9 @@ public class PlayerCharacter : Character {
 	}
 	
 	
-	public void ShowBattleMenu(bool b) {
+	public void ShowBattleMenu(bool show) {
         PlayerBattleScreen pbs = ScreenHelper.Instance.GetScreen("Panel-PlayerBattle").GetComponent<PlayerBattleScreen>();
         pbs.playerIndex = position;
-        pbs.gameObject.SetActiveRecursively(b);
+        pbs.gameObject.SetActiveRecursively(show);
 	}
 }
