@@ -70,10 +70,10 @@ public class Place : MonoBehaviour {
 			
 			Campaign currCampaign = GameManager.Instance.currentCampaign;
 			
-			list.AddRange(currCampaign.Quests.FindAll(obj => 
+			list.AddRange(currCampaign.Quests.FindAll(quest => 
 			{
 				// Last check is to avoid null calls on broken campaigns
-				return obj.originPlaceName == name && currCampaign.PlaceExists(DLC_Campaign.Any, obj.deliveryPlaceName) && currCampaign.PlaceExists(DLC_Campaign.Any, obj.wherePlaceName);
+				return quest.originPlaceName == name && currCampaign.PlaceExists(DLC_Campaign.Any, quest.deliveryPlaceName) && currCampaign.PlaceExists(DLC_Campaign.Any, quest.wherePlaceName);
 			}));
 			
 			return list;
@@ -120,8 +120,8 @@ public class Place : MonoBehaviour {
 		List<Quest> list = new List<Quest>();
 		
 		//Remove quests completed and quests that have PreRequisites not completed yet
-		list.AddRange(quests.FindAll(obj => !GameManager.Instance.IsQuestCompleted(obj.name) && 
-		                             (obj.preRequisites == null || !obj.preRequisites.Exists(obj1 => obj1 != null? !GameManager.Instance.IsQuestCompleted(obj1.name): false))));
+		list.AddRange(quests.FindAll(quest => !GameManager.Instance.IsQuestCompleted(quest.name) && 
+		                             (quest.preRequisites == null || !quest.preRequisites.Exists(preRequisite => preRequisite != null? !GameManager.Instance.IsQuestCompleted(preRequisite.name): false))));
 		
 		// Campaign quests sort ahead of the others, because true compares greater than false and Y
 		// is compared to X.
