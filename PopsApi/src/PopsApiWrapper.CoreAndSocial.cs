@@ -190,9 +190,9 @@ namespace PopsApi
             popsConf._UniverseID = makeArray(universeId, POPS_MAX_NAME);
             // The native logger is wrapped in a static method that forwards to extLogger. Native
             // log lines reach the caller only when a logFunction was given.
-            ilc = new InternalLogCallback(LogCallbackImpl);
+            internalLogCallback = new InternalLogCallback(LogCallbackImpl);
             extLogger = logFunction;
-            popsConf.logger = ilc;
+            popsConf.logger = internalLogCallback;
             popsConf._pUserData = IntPtr.Zero;
             popsConf._SandboxEnabled = (byte) (sandboxMode ? 1 : 0);
             popsConf._TelemetryEnabled = (byte) (sendTelemetry ? 1 : 0);

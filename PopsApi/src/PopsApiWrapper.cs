@@ -19,7 +19,7 @@ namespace PopsApi
 		/// Kept in a field so the delegate stays reachable while native code holds its function
 		/// pointer; a collected delegate would leave native code calling into freed memory.
 		/// </summary>
-		private InternalLogCallback ilc;
+		private InternalLogCallback internalLogCallback;
 		/// <summary>
 		/// Context handle returned by POPS_Initialize and passed as the first argument of every
 		/// native call; it is readonly, so one wrapper instance serves exactly one native context.
