@@ -153,7 +153,7 @@ class CallbackManager<T>
 	int counter = 0;
 	public System.IntPtr Push(T toPush)
 	{
-		lock (this.semaphor)
+		lock (this.syncRoot)
 		{
 			// Handles start at 1 and are never reused. After int.MaxValue pushes the counter wraps
 			// to a negative number and keys can collide with live entries.
@@ -167,7 +167,7 @@ class CallbackManager<T>
 
 	public T Pop(System.IntPtr ptr)
 	{
-		lock (this.semaphor)
+		lock (this.syncRoot)
 		{
 			// An unknown or already-popped handle makes Hashtable return null; casting that null
 			// fails for value-type T and returns null for reference types.
@@ -179,7 +179,7 @@ class CallbackManager<T>
 
 	public T Get(System.IntPtr ptr)
 	{
-		lock (this.semaphor)
+		lock (this.syncRoot)
 		{
 			return (T)this.callbacks[ptr.ToInt32()];
 		}
@@ -189,7 +189,7 @@ class CallbackManager<T>
 	/// <summary>
 	/// Locking uses a private boxed object, so outside code cannot take the same lock.
 	/// </summary>
-	private object semaphor = Guid.NewGuid();
+	private object syncRoot = Guid.NewGuid();
 }
 
 /// <summary>

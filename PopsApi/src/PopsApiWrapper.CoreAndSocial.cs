@@ -234,7 +234,7 @@ namespace PopsApi
         /// </summary>
         private IntPtr PushTask(object toPush)
         {
-            lock (semaphor)
+            lock (syncRoot)
             {
                 // The counter is incremented inside the lock so that two threads starting calls at
                 // the same time never get the same id.
@@ -254,7 +254,7 @@ namespace PopsApi
         private static object PopTask(IntPtr ptr)
         {
             Log("Popping task: " + ptr.ToInt32());
-            lock (semaphor)
+            lock (syncRoot)
             {
                 object o = outstandingTasks[ptr];
                 outstandingTasks.Remove(ptr);

@@ -680,7 +680,7 @@ namespace PopsApi
 
 		static LogCallback extLogger = null;
 
-		static object semaphor = Guid.NewGuid();
+		static object syncRoot = Guid.NewGuid();
 		static private Dictionary<IntPtr, object> outstandingTasks = new Dictionary<IntPtr,object>();
 
 		private static CallbackManager<SocialListenStatusCallbackDelegate> SocialListenStatusCallbacks = new CallbackManager<SocialListenStatusCallbackDelegate>();
