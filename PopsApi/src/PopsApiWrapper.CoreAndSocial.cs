@@ -367,10 +367,10 @@ namespace PopsApi
         public IAsyncResult BeginGetAppChildren(string appName)
         {
             PopsApiAsyncResult res = new PopsApiAsyncResult();
-            IntPtr pCtx = PushTask(res);
+            IntPtr taskId = PushTask(res);
             // appName is passed through unchanged. The result is delivered when the callback runs
             // during an Update.
-            POPS_AppGetChildren(ctx, appName, pCtx, _GetAppChildrenCallback);
+            POPS_AppGetChildren(ctx, appName, taskId, _GetAppChildrenCallback);
             return res;
         }
 
@@ -439,8 +439,8 @@ namespace PopsApi
         public IAsyncResult BeginSocialConnect()
         {
             PopsApiAsyncResult res = new PopsApiAsyncResult();
-            IntPtr pCtx = PushTask(res);
-            POPS_SocialConnect(ctx, pCtx, _SocialCallback);
+            IntPtr taskId = PushTask(res);
+            POPS_SocialConnect(ctx, taskId, _SocialCallback);
             return res;
         }
 
@@ -492,8 +492,8 @@ namespace PopsApi
         public IAsyncResult BeginSocialAddFriend(string friendId)
         {
             PopsApiAsyncResult res = new PopsApiAsyncResult();
-            IntPtr pCtx = PushTask(res);
-            POPS_SocialAddFriend(ctx, friendId, pCtx, _SocialAddFriendCallback);
+            IntPtr taskId = PushTask(res);
+            POPS_SocialAddFriend(ctx, friendId, taskId, _SocialAddFriendCallback);
             return res;
         }
 
@@ -522,8 +522,8 @@ namespace PopsApi
         public IAsyncResult BeginSocialRemoveFriend(string friendId)
         {
             PopsApiAsyncResult res = new PopsApiAsyncResult();
-            IntPtr pCtx = PushTask(res);
-            POPS_SocialRemoveFriend(ctx, friendId, pCtx, _SocialRemoveFriendCallback);
+            IntPtr taskId = PushTask(res);
+            POPS_SocialRemoveFriend(ctx, friendId, taskId, _SocialRemoveFriendCallback);
             return res;
         }
 
@@ -554,9 +554,9 @@ namespace PopsApi
         public IAsyncResult BeginSocialRespondToFriendRequest(string friendId, bool confirm)
         {
             PopsApiAsyncResult res = new PopsApiAsyncResult();
-            IntPtr pCtx = PushTask(res);
+            IntPtr taskId = PushTask(res);
             // confirm chooses between accepting and declining the request from friendId.
-            POPS_SocialRespondToFriendRequest(ctx, friendId, confirm, pCtx, _SocialRespondToFriendRequestCallback);
+            POPS_SocialRespondToFriendRequest(ctx, friendId, confirm, taskId, _SocialRespondToFriendRequestCallback);
             return res;
         }
 
@@ -603,8 +603,8 @@ namespace PopsApi
         public IAsyncResult BeginSocialRemoveOutgoingFriendRequest(string friendId)
         {
             PopsApiAsyncResult res = new PopsApiAsyncResult();
-            IntPtr pCtx = PushTask(res);
-            POPS_SocialRemoveOutgoingFriendRequest(ctx, friendId, pCtx,
+            IntPtr taskId = PushTask(res);
+            POPS_SocialRemoveOutgoingFriendRequest(ctx, friendId, taskId,
                                                         _SocialRemoveOutgoingFriendRequestCallback);
             return res;
         }
@@ -642,8 +642,8 @@ namespace PopsApi
         public IAsyncResult BeginGetOpenFriendRequests()
         {
             PopsApiAsyncResult res = new PopsApiAsyncResult();
-            IntPtr pCtx = PushTask(res);
-            POPS_SocialGetOpenFriendRequests(ctx, pCtx, _SocialGetOpenFriendRequestsCallback);
+            IntPtr taskId = PushTask(res);
+            POPS_SocialGetOpenFriendRequests(ctx, taskId, _SocialGetOpenFriendRequestsCallback);
             return res;
         }
 
@@ -707,8 +707,8 @@ namespace PopsApi
         public IAsyncResult BeginSocialGetFriendsList()
         {
             PopsApiAsyncResult res = new PopsApiAsyncResult();
-            IntPtr pCtx = PushTask(res);
-            POPS_SocialGetFriendsList(ctx, pCtx, _SocialGetFriendsListCallback);
+            IntPtr taskId = PushTask(res);
+            POPS_SocialGetFriendsList(ctx, taskId, _SocialGetFriendsListCallback);
             return res;
         }
 
@@ -766,8 +766,8 @@ namespace PopsApi
         public IAsyncResult BeginSocialJoinRoomConnect(string roomName, string nickName)
         {
             PopsApiAsyncResult res = new PopsApiAsyncResult();
-            IntPtr pCtx = PushTask(res);
-            POPS_SocialJoinRoom(ctx, roomName, nickName, pCtx, _SocialJoinRoomCallback);
+            IntPtr taskId = PushTask(res);
+            POPS_SocialJoinRoom(ctx, roomName, nickName, taskId, _SocialJoinRoomCallback);
             return res;
         }
 
@@ -799,8 +799,8 @@ namespace PopsApi
         public IAsyncResult BeginSocialLeaveRoomConnect(string roomName)
         {
             PopsApiAsyncResult res = new PopsApiAsyncResult();
-            IntPtr pCtx = PushTask(res);
-            POPS_SocialLeaveRoom(ctx, roomName, pCtx, _SocialLeaveRoomCallback);
+            IntPtr taskId = PushTask(res);
+            POPS_SocialLeaveRoom(ctx, roomName, taskId, _SocialLeaveRoomCallback);
             return res;
         }
 
