@@ -141,7 +141,7 @@ namespace PopsApi {
 		/// </summary>
 		private static void ModsGetRepoInfoCallbackImpl(IntPtr ctx, IntPtr taskId, ref POPS_SModsGetRepoInfoResult result)
 		{
-			PopsApiAsyncResult x = (PopsApiAsyncResult)PopTask(taskId);
+			PopsApiAsyncResult asyncResult = (PopsApiAsyncResult)PopTask(taskId);
 			// Only a flag of exactly 1 counts as success. Any other value is treated as failure
 			// and reads _pMessage.
 			if (result._Success == 1) {
@@ -152,16 +152,16 @@ namespace PopsApi {
 				dat.lastUpdated = str;
 				dat.versions = IntPtrToModsRepoKeyVersion(result._pVersions, result._VersionsCount);
 				dat.versionOrder = IntToExtString(result._pVersionOrder, result._VersionOrderCount);
-				x.Result = dat;
+				asyncResult.Result = dat;
 			} else {
 				string msg = Marshal.PtrToStringAnsi(result._pMessage);
 				// The failure is stored as the result instead of being thrown. Throwing here would
 				// unwind into native code, and the waiter would never be completed.
 				System.ApplicationException ex = new System.ApplicationException(msg);
-				x.Result = ex;
+				asyncResult.Result = ex;
 			}
 			// Completion is signalled last, so anyone woken by it sees Result already set.
-			x.SetCompleted();
+			asyncResult.SetCompleted();
 		}
 
 		/// <summary>
@@ -218,19 +218,19 @@ namespace PopsApi {
 		/// </summary>
 		private static void ModsGetManifestCallbackImpl(IntPtr ctx, IntPtr taskId, ref POPS_SModsGetManifestResult result)
 		{
-			PopsApiAsyncResult x = (PopsApiAsyncResult)PopTask(taskId);
+			PopsApiAsyncResult asyncResult = (PopsApiAsyncResult)PopTask(taskId);
 			if (result._Success == 1) {
 				ModsGetManifest dat = new ModsGetManifest();
 				dat.name = Marshal.PtrToStringAnsi(result._pName);
 				dat.hashType = Marshal.PtrToStringAnsi(result._pHashType);
 				dat.content = IntPtrToModsManifestContent(result._pContent, result._ContentCount);
-				x.Result = dat;
+				asyncResult.Result = dat;
 			} else {
 				string msg = Marshal.PtrToStringAnsi(result._pMessage);
 				System.ApplicationException ex = new System.ApplicationException(msg);
-				x.Result = ex;
+				asyncResult.Result = ex;
 			}
-			x.SetCompleted();
+			asyncResult.SetCompleted();
 		}
 
 
@@ -264,20 +264,20 @@ namespace PopsApi {
 		/// </summary>
 		private static void ModsGetDownloadInfoCallbackImpl(IntPtr ctx, IntPtr taskId, ref POPS_SModsGetDownloadInfoResult result)
 		{
-			PopsApiAsyncResult x = (PopsApiAsyncResult)PopTask(taskId);
+			PopsApiAsyncResult asyncResult = (PopsApiAsyncResult)PopTask(taskId);
 			if (result._Success == 1) {
 				ModsGetDownloadInfo dat = new ModsGetDownloadInfo();
 				dat.name = Marshal.PtrToStringAnsi(result._pName);
 				dat.hashType = Marshal.PtrToStringAnsi(result._pHashType);
 				dat.contentPath = Marshal.PtrToStringAnsi(result._pContentPath);
 				dat.content = IntPtrToModsManifestContent(result._pContent, result._ContentCount);
-				x.Result = dat;
+				asyncResult.Result = dat;
 			} else {
 				string msg = Marshal.PtrToStringAnsi(result._pMessage);
 				System.ApplicationException ex = new System.ApplicationException(msg);
-				x.Result = ex;
+				asyncResult.Result = ex;
 			}
-			x.SetCompleted();
+			asyncResult.SetCompleted();
 		}
 
 		/// <summary>
@@ -311,20 +311,20 @@ namespace PopsApi {
 		/// </summary>
 		private static void ModsDownloadModCallbackImpl(IntPtr ctx, IntPtr taskId, ref POPS_SModsGetDownloadInfoResult result)
 		{
-			PopsApiAsyncResult x = (PopsApiAsyncResult)PopTask(taskId);
+			PopsApiAsyncResult asyncResult = (PopsApiAsyncResult)PopTask(taskId);
 			if (result._Success == 1) {
 				ModsGetDownloadInfo dat = new ModsGetDownloadInfo();
 				dat.name = Marshal.PtrToStringAnsi(result._pName);
 				dat.hashType = Marshal.PtrToStringAnsi(result._pHashType);
 				dat.contentPath = Marshal.PtrToStringAnsi(result._pContentPath);
 				dat.content = IntPtrToModsManifestContent(result._pContent, result._ContentCount);
-				x.Result = dat;
+				asyncResult.Result = dat;
 			} else {
 				string msg = Marshal.PtrToStringAnsi(result._pMessage);
 				System.ApplicationException ex = new System.ApplicationException(msg);
-				x.Result = ex;
+				asyncResult.Result = ex;
 			}
-			x.SetCompleted();
+			asyncResult.SetCompleted();
 		}
 
 		/// <summary>
@@ -358,15 +358,15 @@ namespace PopsApi {
 		/// </summary>
 		private static void ModsInstallModCallbackImpl(IntPtr ctx, IntPtr taskId, ref POPS_SModsInstallModResult result)
 		{
-			PopsApiAsyncResult x = (PopsApiAsyncResult)PopTask(taskId);
+			PopsApiAsyncResult asyncResult = (PopsApiAsyncResult)PopTask(taskId);
 			if (result._Success == 1) {
-				x.Result = true;
+				asyncResult.Result = true;
 			} else {
 				string msg = Marshal.PtrToStringAnsi(result._pMessage);
 				System.ApplicationException ex = new System.ApplicationException(msg);
-				x.Result = ex;
+				asyncResult.Result = ex;
 			}
-			x.SetCompleted();
+			asyncResult.SetCompleted();
 		}
 
 		/// <summary>
@@ -396,15 +396,15 @@ namespace PopsApi {
 
 		private static void ModsUninstallModCallbackImpl(IntPtr ctx, IntPtr taskId, ref POPS_SModsUninstallModResult result)
 		{
-			PopsApiAsyncResult x = (PopsApiAsyncResult)PopTask(taskId);
+			PopsApiAsyncResult asyncResult = (PopsApiAsyncResult)PopTask(taskId);
 			if (result._Success == 1) {
-				x.Result = true;
+				asyncResult.Result = true;
 			} else {
 				string msg = Marshal.PtrToStringAnsi(result._pMessage);
 				System.ApplicationException ex = new System.ApplicationException(msg);
-				x.Result = ex;
+				asyncResult.Result = ex;
 			}
-			x.SetCompleted();
+			asyncResult.SetCompleted();
 		}
 
 		/// <summary>
@@ -434,15 +434,15 @@ namespace PopsApi {
 
 		private static void ModsEnableModCallbackImpl(IntPtr ctx, IntPtr taskId, ref POPS_SModsEnableModResult result)
 		{
-			PopsApiAsyncResult x = (PopsApiAsyncResult)PopTask(taskId);
+			PopsApiAsyncResult asyncResult = (PopsApiAsyncResult)PopTask(taskId);
 			if (result._Success == 1) {
-				x.Result = true;
+				asyncResult.Result = true;
 			} else {
 				string msg = Marshal.PtrToStringAnsi(result._pMessage);
 				System.ApplicationException ex = new System.ApplicationException(msg);
-				x.Result = ex;
+				asyncResult.Result = ex;
 			}
-			x.SetCompleted();
+			asyncResult.SetCompleted();
 		}
 
 
@@ -472,15 +472,15 @@ namespace PopsApi {
 		}
 		private static void ModsDisableModCallbackImpl(IntPtr ctx, IntPtr taskId, ref POPS_SModsDisableModResult result)
 		{
-			PopsApiAsyncResult x = (PopsApiAsyncResult)PopTask(taskId);
+			PopsApiAsyncResult asyncResult = (PopsApiAsyncResult)PopTask(taskId);
 			if (result._Success == 1) {
-				x.Result = true;
+				asyncResult.Result = true;
 			} else {
 				string msg = Marshal.PtrToStringAnsi(result._pMessage);
 				System.ApplicationException ex = new System.ApplicationException(msg);
-				x.Result = ex;
+				asyncResult.Result = ex;
 			}
-			x.SetCompleted();
+			asyncResult.SetCompleted();
 		}
 
 
@@ -518,15 +518,15 @@ namespace PopsApi {
 		/// </summary>
 		private static void ModsUploadFileCallbackImpl(IntPtr ctx, IntPtr taskId, ref POPS_SModsUploadFileResult result)
 		{
-			PopsApiAsyncResult x = (PopsApiAsyncResult)PopTask(taskId);
+			PopsApiAsyncResult asyncResult = (PopsApiAsyncResult)PopTask(taskId);
 			if (result._Success == 1) {
-				x.Result = Marshal.PtrToStringAnsi(result._pEtag);
+				asyncResult.Result = Marshal.PtrToStringAnsi(result._pEtag);
 			} else {
 				string msg = Marshal.PtrToStringAnsi(result._pMessage);
 				System.ApplicationException ex = new System.ApplicationException(msg);
-				x.Result = ex;
+				asyncResult.Result = ex;
 			}
-			x.SetCompleted();
+			asyncResult.SetCompleted();
 		}
 
 		/// <summary>
@@ -644,15 +644,15 @@ namespace PopsApi {
 
 		private static void ModsRemoveFileCallbackImpl(IntPtr ctx, IntPtr taskId, ref POPS_SModsRemoveFileResult result)
 		{
-			PopsApiAsyncResult x = (PopsApiAsyncResult)PopTask(taskId);
+			PopsApiAsyncResult asyncResult = (PopsApiAsyncResult)PopTask(taskId);
 			if (result._Success == 1) {
-				x.Result = true;
+				asyncResult.Result = true;
 			} else {
 				string msg = Marshal.PtrToStringAnsi(result._pMessage);
 				System.ApplicationException ex = new System.ApplicationException(msg);
-				x.Result = ex;
+				asyncResult.Result = ex;
 			}
-			x.SetCompleted();
+			asyncResult.SetCompleted();
 		}
 
 		/// <summary>
@@ -837,20 +837,20 @@ namespace PopsApi {
 		/// </summary>
 		private static void ModsPublishModCallbackImpl(IntPtr ctx, IntPtr taskId, ref POPS_SModsPublishModResult result)
 		{
-			PopsApiAsyncResult x = (PopsApiAsyncResult)PopTask(taskId);
+			PopsApiAsyncResult asyncResult = (PopsApiAsyncResult)PopTask(taskId);
 			if (result._Success == 1) {
 				if (result._ModId > 0) {
-					x.Result = result._ModId;
+					asyncResult.Result = result._ModId;
 				} else {
 					System.ApplicationException ex = new System.ApplicationException("no-reply");
-					x.Result = ex;
+					asyncResult.Result = ex;
 				}
 			} else {
 				string msg = Marshal.PtrToStringAnsi(result._pMessage);
 				System.ApplicationException ex = new System.ApplicationException(msg);
-				x.Result = ex;
+				asyncResult.Result = ex;
 			}
-			x.SetCompleted();
+			asyncResult.SetCompleted();
 		}
 
 		/// <summary>
@@ -1050,15 +1050,15 @@ namespace PopsApi {
 		/// </summary>
 		private static void GameProfileCallbackImpl(IntPtr ctx, IntPtr taskId, ref POPS_SGameProfileResult result)
 		{
-			PopsApiAsyncResult x = (PopsApiAsyncResult)PopTask(taskId);
+			PopsApiAsyncResult asyncResult = (PopsApiAsyncResult)PopTask(taskId);
 			if (result._Success == 1) {
-				x.Result = true;
+				asyncResult.Result = true;
 			} else {
 				string msg = Marshal.PtrToStringAnsi(result._pMessage);
 				System.ApplicationException ex = new System.ApplicationException(msg);
-				x.Result = ex;
+				asyncResult.Result = ex;
 			}
-			x.SetCompleted();
+			asyncResult.SetCompleted();
 		}
 	}
 }
