@@ -13,46 +13,46 @@ namespace PopsApi
         {
             // PopTask removes the pending result for this id, so each task id completes exactly
             // once.
-            var resultPtr = (PopsApiAsyncResult)PopTask(taskId);
+            var asyncResult = (PopsApiAsyncResult)PopTask(taskId);
             if (result.success == 1)
             {
-                resultPtr.Result = true;
+                asyncResult.Result = true;
             }
             else
             {
                 //Handle Error
                 string error = Marshal.PtrToStringAnsi(result.message);
                 var exception = new ApplicationException(error);
-                resultPtr.Result = exception;
+                asyncResult.Result = exception;
             }
 
             // Result is assigned before SetCompleted, so whoever waits on completion sees the
             // final value. A failure is carried as an exception object in Result rather than
             // thrown inside the native callback.
-            resultPtr.SetCompleted();
+            asyncResult.SetCompleted();
         }
 
         private static void AchievementsGetCallbackImpl(IntPtr ctx, IntPtr pEntries, int nEntriesCount, IntPtr taskId, ref POPS_SAchievementsResult result)
         {
-            var resultPtr = (PopsApiAsyncResult)PopTask(taskId);
+            var asyncResult = (PopsApiAsyncResult)PopTask(taskId);
             if (result.success == 1)
             {
-                resultPtr.Result = IntPtrToAchievementsGetResultEntry(pEntries, nEntriesCount);
+                asyncResult.Result = IntPtrToAchievementsGetResultEntry(pEntries, nEntriesCount);
             }
             else
             {
                 //Handle Error
                 string error = Marshal.PtrToStringAnsi(result.message);
                 var exception = new ApplicationException(error);
-                resultPtr.Result = exception;
+                asyncResult.Result = exception;
             }
 
-            resultPtr.SetCompleted();
+            asyncResult.SetCompleted();
         }
 
         private static void AchievementsListCallbackImpl(IntPtr ctx, IntPtr pEntries, int nEntriesCount, IntPtr taskId, ref POPS_SAchievementsResult result)
         {
-            var resultPtr = (PopsApiAsyncResult)PopTask(taskId);
+            var asyncResult = (PopsApiAsyncResult)PopTask(taskId);
             if (result.success == 1)
             {
                 List<AchievementsListResultEntry> entries = new List<AchievementsListResultEntry>();
@@ -70,17 +70,17 @@ namespace PopsApi
                     newEntry.Name = resultEntry.name;
                     entries.Add(newEntry);
                 }
-                resultPtr.Result = entries;
+                asyncResult.Result = entries;
             }
             else
             {
                 //Handle Error
                 string error = Marshal.PtrToStringAnsi(result.message);
                 var exception = new ApplicationException(error);
-                resultPtr.Result = exception;
+                asyncResult.Result = exception;
             }
 
-            resultPtr.SetCompleted();
+            asyncResult.SetCompleted();
         }
 
 
@@ -316,7 +316,7 @@ namespace PopsApi
 
         private static void AppStatsCallbackImpl(IntPtr ctx, IntPtr taskId, IntPtr pEntries, int nEntriesCount, ref POPS_SAppStatsResult pResult)
         {
-            var resultPtr = (PopsApiAsyncResult)PopTask(taskId);
+            var asyncResult = (PopsApiAsyncResult)PopTask(taskId);
 
             if (pResult.success == 1)
             {
@@ -341,19 +341,19 @@ namespace PopsApi
                     iter = new IntPtr(iter.ToInt64() + entrySize);
                 }
 
-                resultPtr.Result = entries;
+                asyncResult.Result = entries;
             }
             else
             {
-                resultPtr.Result = new ApplicationException(Marshal.PtrToStringAnsi(pResult.message));
+                asyncResult.Result = new ApplicationException(Marshal.PtrToStringAnsi(pResult.message));
             }
             
-            resultPtr.SetCompleted();
+            asyncResult.SetCompleted();
         }
 
         private static void AppStatsGetCallbackImpl(IntPtr ctx, IntPtr taskId, IntPtr pEntries, int nEntriesCount, ref POPS_SAppStatsResult pResult)
         {
-            var resultPtr = (PopsApiAsyncResult)PopTask(taskId);
+            var asyncResult = (PopsApiAsyncResult)PopTask(taskId);
 
             if (pResult.success == 1)
             {
@@ -377,14 +377,14 @@ namespace PopsApi
                     iter = new IntPtr(iter.ToInt64() + entrySize);
                 }
                 
-                resultPtr.Result = entries;
+                asyncResult.Result = entries;
             }
             else
             {
-                resultPtr.Result = new ApplicationException(Marshal.PtrToStringAnsi(pResult.message));
+                asyncResult.Result = new ApplicationException(Marshal.PtrToStringAnsi(pResult.message));
             }
 
-            resultPtr.SetCompleted();
+            asyncResult.SetCompleted();
         }
 
         private IntPtr makeAppStatsArrayPointer(ICollection<AppStatsEntry> entries, PopsAllocator alloc)
@@ -518,7 +518,7 @@ namespace PopsApi
 
         private static void FeedCallbackImpl(IntPtr returnCtx, IntPtr taskId, IntPtr feedEntries, int noOfEntries)
         {
-            var resultPtr = (PopsApiAsyncResult)PopTask(taskId);
+            var asyncResult = (PopsApiAsyncResult)PopTask(taskId);
 
             // A reply with zero entries is reported as a "no-reply" exception, so an empty feed
             // cannot be told apart from no answer.
@@ -556,15 +556,15 @@ namespace PopsApi
                     iter = new IntPtr(iter.ToInt64() + entrySize);
                 }
 
-                resultPtr.Result = entries;
+                asyncResult.Result = entries;
             }
             else
             {
                 ApplicationException exception = new ApplicationException("no-reply");
-                resultPtr.Result = exception;
+                asyncResult.Result = exception;
             }
 
-            resultPtr.SetCompleted();
+            asyncResult.SetCompleted();
         }
 
         public void SetRootPath(string path)
@@ -771,20 +771,20 @@ namespace PopsApi
 
         private static void FileStorageSaveCallbackImpl(IntPtr ctx, IntPtr taskId, ref POPS_SFileStorageResult result)
         {
-            var resultPtr = (PopsApiAsyncResult)PopTask(taskId);
+            var asyncResult = (PopsApiAsyncResult)PopTask(taskId);
             if (result._Success == 1)
             {
-                resultPtr.Result = true;
+                asyncResult.Result = true;
             }
             else
             {
                 //Handle Error
                 string error = Marshal.PtrToStringAnsi(result._pMessage);
                 var exception = new ApplicationException(error);
-                resultPtr.Result = exception;
+                asyncResult.Result = exception;
             }
 
-            resultPtr.SetCompleted();
+            asyncResult.SetCompleted();
         }
 
         public IAsyncResult BeginFileStorageUpload(string localPath, string remotePath)
@@ -804,7 +804,7 @@ namespace PopsApi
 
         private static void FileStorageUploadCallbackImpl(IntPtr ctx, IntPtr taskId, ref POPS_SFileStorageResult result)
         {
-            var resultPtr = (PopsApiAsyncResult)PopTask(taskId);
+            var asyncResult = (PopsApiAsyncResult)PopTask(taskId);
             if (result._Success == 1)
             {
                 FileInfo info = new FileInfo();
@@ -814,17 +814,17 @@ namespace PopsApi
                     info.Etag = Marshal.PtrToStringAnsi(result._pEtag);
                 }
 
-                resultPtr.Result = info;
+                asyncResult.Result = info;
             }
             else
             {
                 //Handle Error
                 string error = Marshal.PtrToStringAnsi(result._pMessage);
                 var exception = new ApplicationException(error);
-                resultPtr.Result = exception;
+                asyncResult.Result = exception;
             }
 
-            resultPtr.SetCompleted();
+            asyncResult.SetCompleted();
         }
 
         [Obsolete("Use BeginFileStorageDownload")]
@@ -844,20 +844,20 @@ namespace PopsApi
 
         private static void FileStorageReadCallbackImpl(IntPtr ctx, IntPtr taskId, ref POPS_SFileStorageResult result)
         {
-            var resultPtr = (PopsApiAsyncResult)PopTask(taskId);
+            var asyncResult = (PopsApiAsyncResult)PopTask(taskId);
             if (result._Success == 1)
             {
-                resultPtr.Result = true;
+                asyncResult.Result = true;
             }
             else
             {
                 //Handle Error
                 string error = Marshal.PtrToStringAnsi(result._pMessage);
                 var exception = new ApplicationException(error);
-                resultPtr.Result = exception;
+                asyncResult.Result = exception;
             }
 
-            resultPtr.SetCompleted();
+            asyncResult.SetCompleted();
         }
 
         public IAsyncResult BeginFileStorageDownload(string remotePath, string localPath, string ifNoneMatch)
@@ -876,7 +876,7 @@ namespace PopsApi
 
         private static void FileStorageDownloadCallbackImpl(IntPtr ctx, IntPtr taskId, ref POPS_SFileStorageResult result)
         {
-            var resultPtr = (PopsApiAsyncResult)PopTask(taskId);
+            var asyncResult = (PopsApiAsyncResult)PopTask(taskId);
             if (result._Success == 1)
             {
                 FileInfo info = new FileInfo();
@@ -885,17 +885,17 @@ namespace PopsApi
                 {
                     info.Etag = Marshal.PtrToStringAnsi(result._pEtag);
                 }
-                resultPtr.Result = info;
+                asyncResult.Result = info;
             }
             else
             {
                 //Handle Error
                 string error = Marshal.PtrToStringAnsi(result._pMessage);
                 var exception = new ApplicationException(error);
-                resultPtr.Result = exception;
+                asyncResult.Result = exception;
             }
 
-            resultPtr.SetCompleted();
+            asyncResult.SetCompleted();
         }
 
         public IAsyncResult BeginFileStorageDelete(string remotePath)
@@ -913,20 +913,20 @@ namespace PopsApi
 
         private static void FileStorageDeleteCallbackImpl(IntPtr ctx, IntPtr taskId, ref POPS_SFileStorageResult result)
         {
-            var resultPtr = (PopsApiAsyncResult)PopTask(taskId);
+            var asyncResult = (PopsApiAsyncResult)PopTask(taskId);
             if (result._Success == 1)
             {
-                resultPtr.Result = true;
+                asyncResult.Result = true;
             }
             else
             {
                 //Handle Error
                 string error = Marshal.PtrToStringAnsi(result._pMessage);
                 var exception = new ApplicationException(error);
-                resultPtr.Result = exception;
+                asyncResult.Result = exception;
             }
 
-            resultPtr.SetCompleted();
+            asyncResult.SetCompleted();
         }
 
         public IAsyncResult BeginFileStorageList()
