@@ -209,14 +209,14 @@ namespace PopsApi
             {
                 // Languages, descriptions and titles are three parallel pointer arrays of length
                 // count, so index i of each describes the same language entry.
-                IntPtr ptrPosironLanguage = new IntPtr(languages.ToInt64() + sizeOfPointerType * i);
-                IntPtr ptrPostionDescription = new IntPtr(descriptions.ToInt64() + sizeOfPointerType * i);
-                IntPtr ptrPosistionTitle = new IntPtr(titles.ToInt64() + sizeOfPointerType * i);
+                IntPtr ptrPositionLanguage = new IntPtr(languages.ToInt64() + sizeOfPointerType * i);
+                IntPtr ptrPositionDescription = new IntPtr(descriptions.ToInt64() + sizeOfPointerType * i);
+                IntPtr ptrPositionTitle = new IntPtr(titles.ToInt64() + sizeOfPointerType * i);
 
                 AchievementDescription newAchievementDesc;
-                newAchievementDesc.Language = Marshal.PtrToStringAnsi(Marshal.ReadIntPtr(ptrPosironLanguage));
-                newAchievementDesc.Description = Marshal.PtrToStringAnsi(Marshal.ReadIntPtr(ptrPostionDescription));
-                newAchievementDesc.Title = Marshal.PtrToStringAnsi(Marshal.ReadIntPtr(ptrPosistionTitle));
+                newAchievementDesc.Language = Marshal.PtrToStringAnsi(Marshal.ReadIntPtr(ptrPositionLanguage));
+                newAchievementDesc.Description = Marshal.PtrToStringAnsi(Marshal.ReadIntPtr(ptrPositionDescription));
+                newAchievementDesc.Title = Marshal.PtrToStringAnsi(Marshal.ReadIntPtr(ptrPositionTitle));
                 achievements.Add(newAchievementDesc);
             }
 
