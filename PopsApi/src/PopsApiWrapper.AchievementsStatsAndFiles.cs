@@ -475,10 +475,10 @@ namespace PopsApi
             PopsApiAsyncResult result = new PopsApiAsyncResult();
             var taskId = PushTask(result);
             var alloc = new PopsAllocator();
-            // Despite its name, this value is the size of one pointer, the stride of the
+            // This value is the size of one pointer, the stride of the
             // key-pointer array.
-            int numberOfArrayChars = Marshal.SizeOf(typeof(IntPtr));
-            IntPtr arrPtr = alloc.AllocHGlobal(numberOfArrayChars * entries.Count);
+            int sizeOfPointerType = Marshal.SizeOf(typeof(IntPtr));
+            IntPtr arrPtr = alloc.AllocHGlobal(sizeOfPointerType * entries.Count);
 
             int ptrOffset = 0;
 
@@ -487,7 +487,7 @@ namespace PopsApi
                 IntPtr entryPtr = new IntPtr(arrPtr.ToInt64() + ptrOffset);
                 IntPtr arrayPointer = alloc.StringToHGlobalAnsi(entry);
                 Marshal.StructureToPtr(arrayPointer, entryPtr, false);
-                ptrOffset += numberOfArrayChars;
+                ptrOffset += sizeOfPointerType;
             }
 
             POPS_AppStatsGet(ctx, arrPtr, entries.Count, Convert.ToByte(useAuthentication), taskId, _AppStatsGetCallback);
