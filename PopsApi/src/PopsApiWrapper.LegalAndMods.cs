@@ -620,10 +620,10 @@ namespace PopsApi
 		{
 			List<ModsGetInstalledEntry> ret = new List<ModsGetInstalledEntry>();
 
-			Int32 sizeOfModSearch = Marshal.SizeOf(typeof(POPS_SModsGetInstalledEntry));
+			Int32 sizeOfEntry = Marshal.SizeOf(typeof(POPS_SModsGetInstalledEntry));
 			for (int i=0; i < count; i++)
 			{
-				IntPtr curEntry = new IntPtr(entries.ToInt64()+(sizeOfModSearch*i));
+				IntPtr curEntry = new IntPtr(entries.ToInt64()+(sizeOfEntry*i));
 				POPS_SModsGetInstalledEntry intEntry = (POPS_SModsGetInstalledEntry) Marshal.PtrToStructure(curEntry, typeof(POPS_SModsGetInstalledEntry));
 				ModsGetInstalledEntry entry = new ModsGetInstalledEntry
 				{

@@ -77,11 +77,11 @@ namespace PopsApi {
 			int size = Marshal.SizeOf(typeof(POPS_SModsRepoSubRepositoryEntry));
 			for (int i = 0; i < count; ++i) {
 				IntPtr ptr = new IntPtr(entries.ToInt64() + size * i);
-				POPS_SModsRepoSubRepositoryEntry rawDependency = (POPS_SModsRepoSubRepositoryEntry) Marshal.PtrToStructure(ptr, typeof(POPS_SModsRepoSubRepositoryEntry));
+				POPS_SModsRepoSubRepositoryEntry rawSubRepo = (POPS_SModsRepoSubRepositoryEntry) Marshal.PtrToStructure(ptr, typeof(POPS_SModsRepoSubRepositoryEntry));
 				ModsRepoSubRepositoryEntry subRepo = new ModsRepoSubRepositoryEntry();
-				subRepo.repositoryName = Marshal.PtrToStringAnsi(rawDependency._RepositoryName);
-				subRepo.compatibleVersions = IntToExtString(rawDependency._CompatibleVersions, rawDependency._CompatibleVersionsCount);
-				subRepo.relativePath = Marshal.PtrToStringAnsi(rawDependency._RelativePath);
+				subRepo.repositoryName = Marshal.PtrToStringAnsi(rawSubRepo._RepositoryName);
+				subRepo.compatibleVersions = IntToExtString(rawSubRepo._CompatibleVersions, rawSubRepo._CompatibleVersionsCount);
+				subRepo.relativePath = Marshal.PtrToStringAnsi(rawSubRepo._RelativePath);
 				subRepos.Add(subRepo);
 			}
 			return subRepos;
