@@ -188,43 +188,43 @@ namespace PopsApi
       var offset = 0;
       foreach (var updateEntry in entries) {
         // struct
-        var c = new POPS_IndexingPropertyUpdate();
+        var update = new POPS_IndexingPropertyUpdate();
         // The managed action value is passed to the native side as its integer value, so the two
         // enumerations must keep the same numbering.
-        c.Action = (int)updateEntry.Action;
+        update.Action = (int)updateEntry.Action;
 
         // kvp
-        var covs = new POPS_SIndexingKeyValuePair64();
-        covs.pKey = Marshal.StringToHGlobalAnsi(updateEntry.KeyValue.Key);
-        strPtrs.Add(covs.pKey);
+        var pair = new POPS_SIndexingKeyValuePair64();
+        pair.pKey = Marshal.StringToHGlobalAnsi(updateEntry.KeyValue.Key);
+        strPtrs.Add(pair.pKey);
 
         switch (updateEntry.KeyValue.ValueType) {
           case IndexingKeyValuePair.VALUE_TYPE.STRING:
-            covs.Type = 0;
-            covs.pString = Marshal.StringToHGlobalAnsi(updateEntry.KeyValue.StringValue);
-            strPtrs.Add(covs.pString);
+            pair.Type = 0;
+            pair.pString = Marshal.StringToHGlobalAnsi(updateEntry.KeyValue.StringValue);
+            strPtrs.Add(pair.pString);
             break;
 
           case IndexingKeyValuePair.VALUE_TYPE.NUMBER:
-            covs.Type = 1;
-            covs.nNumber = updateEntry.KeyValue.NumberValue;
+            pair.Type = 1;
+            pair.nNumber = updateEntry.KeyValue.NumberValue;
             break;
 
           case IndexingKeyValuePair.VALUE_TYPE.BOOL:
-            covs.Type = 2;
-            covs.nBool = updateEntry.KeyValue.BoolValue ? (byte)1 : (byte)0;
+            pair.Type = 2;
+            pair.nBool = updateEntry.KeyValue.BoolValue ? (byte)1 : (byte)0;
             break;
         }
 
         // Each update points to its own pair block rather than embedding the pair, so the block
         // must be allocated before the update struct is written into the array.
-        c.pPair = Marshal.AllocHGlobal(POPS_SIndexingKeyValuePairSize);
-        Marshal.StructureToPtr(covs, c.pPair, false);
-        strPtrs.Add(c.pPair);
+        update.pPair = Marshal.AllocHGlobal(POPS_SIndexingKeyValuePairSize);
+        Marshal.StructureToPtr(pair, update.pPair, false);
+        strPtrs.Add(update.pPair);
 
         // marshal update into the array
         IntPtr p = new IntPtr(arrayPtr.ToInt64() + offset);
-        Marshal.StructureToPtr(c, p, false);
+        Marshal.StructureToPtr(update, p, false);
         offset += POPS_SIndexingUpdateEntrySize;
       }
 
