@@ -785,11 +785,11 @@ namespace PopsApi
 			// block.
 			IntPtr pDataEntriesStart = alloc.AllocHGlobal(structSize * dataEntries.Count);
 			
-			Int64 cont = 0;
+			Int64 offset = 0;
 			
 			foreach (KeyValuePair<string, string> keyValue in dataEntries)
 			{
-			    IntPtr pDataEntryCur = new IntPtr( pDataEntriesStart.ToInt64() + cont );
+			    IntPtr pDataEntryCur = new IntPtr( pDataEntriesStart.ToInt64() + offset );
 			    
 			    POPS_STelemetryData telemetryData = new POPS_STelemetryData( keyValue.Key, keyValue.Value );
 			    
@@ -799,7 +799,7 @@ namespace PopsApi
 			    
 			    // Advances by exactly one struct so each entry starts where the native array
 			    // expects the next element.
-			    cont += structSize;
+			    offset += structSize;
 			}
 			
 			return pDataEntriesStart;
@@ -811,11 +811,11 @@ namespace PopsApi
 
 			IntPtr pEntriesBegin = alloc.AllocHGlobal(structSize * telemetryEntries.Count);
 
-			Int64 cont = 0;
+			Int64 offset = 0;
 
 			foreach (TelemetryEntry entry in telemetryEntries)
 			{
-				IntPtr pEntryCur = new IntPtr(pEntriesBegin.ToInt64() + cont);
+				IntPtr pEntryCur = new IntPtr(pEntriesBegin.ToInt64() + offset);
 
 				POPS_STelemetryEntry telemetryEntry = new POPS_STelemetryEntry();
 				telemetryEntry._eventName = entry.eventName;
@@ -828,7 +828,7 @@ namespace PopsApi
 
 				Marshal.StructureToPtr(telemetryEntry, pEntryCur, false);
 
-				cont += structSize;
+				offset += structSize;
 			}
 
 			return pEntriesBegin;
