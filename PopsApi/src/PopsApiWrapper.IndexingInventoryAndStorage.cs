@@ -625,12 +625,12 @@ namespace PopsApi
       var entriesPtr = alloc.AllocHGlobal(entriesSize);
 
       //entries
-      var count = 0;
+      var entryOffset = 0;
       foreach (var entry in entries) {
-        var p = new IntPtr(entriesPtr.ToInt64() + count);
+        var p = new IntPtr(entriesPtr.ToInt64() + entryOffset);
         var strg = ExtToIntStorageEntry(entry);
         Marshal.StructureToPtr(strg, p, false);
-        count += stride;
+        entryOffset += stride;
       }
 
       // The entry count passed here must match the number of structs written above. Both come from
