@@ -913,7 +913,7 @@ namespace PopsApi
 		private delegate void InventoryGetDownloadUrlCallback(IntPtr ctx, IntPtr userData, ref POPS_SInventoryResult result, ref POPS_SInventoryDownloadUrl downloadUrl);
 
 		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-		private delegate void InventoryListCallback(IntPtr ctx, IntPtr userData, ref POPS_SInventoryResult result, ref POPS_SInventoryList itemlList);
+		private delegate void InventoryListCallback(IntPtr ctx, IntPtr userData, ref POPS_SInventoryResult result, ref POPS_SInventoryList itemList);
 
 		/// <summary>
 		/// Here the second argument is a task id rather than user data, and products is a native
