@@ -422,9 +422,9 @@ namespace PopsApi
 			/// a pointer. The marshaler cuts longer keys or values to fit, leaving room for the
 			/// terminator.
 			/// </summary>
-			[MarshalAs( UnmanagedType.ByValTStr, SizeConst = 128 )]
+			[MarshalAs( UnmanagedType.ByValTStr, SizeConst = POPS_TELEMETRY_KEYVALUE_SIZE )]
 			public string _Key;
-			[MarshalAs( UnmanagedType.ByValTStr, SizeConst = 128 )]
+			[MarshalAs( UnmanagedType.ByValTStr, SizeConst = POPS_TELEMETRY_KEYVALUE_SIZE )]
 			public string _Value;
 
 			public POPS_STelemetryData( string key, string value )
