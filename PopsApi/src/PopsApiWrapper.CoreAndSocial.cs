@@ -315,7 +315,7 @@ namespace PopsApi
         /// terminator. For example, "abc" with len 256 gives bytes a, b, c followed by 253 zeros. A
         /// 300-byte string keeps only its first 255 bytes. A cut can split a multi-byte character.
         /// </summary>
-        private static byte[] makeArray(string s, int len = 256)
+        private static byte[] makeArray(string s, int len = POPS_MAX_NAME)
         {
             if (s == null || s.Length == 0)
             {

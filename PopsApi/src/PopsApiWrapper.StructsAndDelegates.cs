@@ -26,13 +26,13 @@ namespace PopsApi
 			/// changing SizeConst moves every field after it, and native code must declare the same
 			/// buffer size.
 			/// </summary>
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _Email;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _Password;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _EmailTemplate;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _LandingUrl;
 			public Byte _MarketingPermission;
 			/// <summary>
@@ -55,11 +55,11 @@ namespace PopsApi
 
 		struct POPS_SAccountAddEmailDesc
 		{
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _Email;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _EmailTemplate;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _LandingUrl;
 			public Byte _MarketingPermission;
 			public IntPtr _NewsletterGroups;
@@ -175,35 +175,35 @@ namespace PopsApi
 		/// </summary>
 		struct POPS_SAccountShadowCredentials
 		{
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _pDeviceId;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _pIdType;
 		}
 
 		struct POPS_SAccountUpdateDetailsDesc
 		{
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _pFirstName;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _pLastName;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _pAddressLine1;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _pAddressLine2;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _pCity;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _pState;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _pZipCode;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _pCountry;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _pPhone;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _pLanguage;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _pDateOfBirth;
 		}
 
@@ -221,9 +221,9 @@ namespace PopsApi
 			/// holds the terminator, so at most 255 characters come back; longer native text is cut
 			/// off.
 			/// </summary>
-			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = POPS_MAX_NAME)]
 			public string guid;
-			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = POPS_MAX_NAME)]
 			public string name;
 			public IntPtr languages;
 			public IntPtr descriptions;
@@ -244,17 +244,17 @@ namespace PopsApi
 			public ulong imageDataIncompleteSize;
 			public Byte achieved;
 			public int progress;
-			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = POPS_MAX_NAME)]
 			public string dateAchieved;
-			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = POPS_MAX_NAME)]
 			public string dateUpdated;
 		};
 
 		struct POPS_SAchievementsListResultEntry
 		{
-			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = POPS_MAX_NAME)]
 			public string guid;
-			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = POPS_MAX_NAME)]
 			public string name;
 		};
 
@@ -346,17 +346,17 @@ namespace PopsApi
 		/// </summary>
 		struct POPS_SConfig
 		{
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _GameName;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _GameVersion;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _UserName;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _Password;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _Universe;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _UniverseID;
 			/// <summary>
 			/// A delegate marshaled as a function pointer is not kept alive by native code, so the
@@ -388,49 +388,49 @@ namespace PopsApi
 
 		struct POPS_SCreateAccountDesc
 		{
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _Email;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _Password;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _Source;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _Referer;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _SourceService;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _Campaign;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _Medium;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _Channel;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _Language;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _Country;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _DateOfBirth;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _FirstName;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _LastName;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _AddressLine1;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _AddressLine2;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _City;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _State;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _ZipCode;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _Phone;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _EmailTemplate;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _LandingUrl;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _RefererAccount;
 			public Byte _MarketingPermission;
 			public IntPtr _NewsletterGroups;
@@ -439,11 +439,11 @@ namespace PopsApi
 
 		struct POPS_SCreateShadowAccountDesc
 		{
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _DeviceId;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _IdType;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _SourceService;
 		}
 
@@ -790,9 +790,9 @@ namespace PopsApi
 
 		struct POPS_SFriendRequest
 		{
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _UserId;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _Username;
 			/// <summary>
 			/// The enum is stored at its underlying integer size, so changing that underlying type
@@ -803,9 +803,9 @@ namespace PopsApi
 
 		struct POPS_SFriendsListEntry
 		{
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _UserId;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = POPS_MAX_NAME)]
 			public Byte[] _Username;
 		}
 
