@@ -189,7 +189,6 @@ namespace PopsApi
 
         private static string IntToExtCharArray(byte[] toConvert)
         {
-            string extConverted;
             int i = 0;
             // The scan stops at the first zero byte or at POPS_MAX_NAME bytes, whichever comes
             // first. Bytes 'a', 'b', 0 give a two-character string. The array must have at least
@@ -197,8 +196,7 @@ namespace PopsApi
             for (; i < POPS_MAX_NAME && toConvert[i] != 0; ++i)
             {
             }
-            extConverted = enc.GetString(toConvert, 0, i);
-            return extConverted;
+            return enc.GetString(toConvert, 0, i);
         }
 
         private static ICollection<AchievementDescription> IntToExtAchievementDescription(uint count, IntPtr languages, IntPtr descriptions, IntPtr titles)

@@ -146,10 +146,8 @@ namespace PopsApi {
 			// and reads _pMessage.
 			if (result._Success == 1) {
 				ModsGetRepoInfo dat = new ModsGetRepoInfo();
-				string str = Marshal.PtrToStringAnsi(result._pDocVersion);
-				dat.docVersion = str;
-				str = Marshal.PtrToStringAnsi(result._pLastUpdated);
-				dat.lastUpdated = str;
+				dat.docVersion = Marshal.PtrToStringAnsi(result._pDocVersion);
+				dat.lastUpdated = Marshal.PtrToStringAnsi(result._pLastUpdated);
 				dat.versions = IntPtrToModsRepoKeyVersion(result._pVersions, result._VersionsCount);
 				dat.versionOrder = IntToExtString(result._pVersionOrder, result._VersionOrderCount);
 				asyncResult.Result = dat;
