@@ -694,7 +694,7 @@ namespace PopsApi
 		{
 			// The pushed delegate stays registered in the static manager so it remains reachable
 			// while native code may still call back with this id.
-			IntPtr listenPresenceContext = SocialListenPresenceCallbacks.Push(callback); ;
+			IntPtr listenPresenceContext = SocialListenPresenceCallbacks.Push(callback);
 			POPS_SocialListenPresence(this.ctx, listenPresenceContext, _SocialListenPresenceCallback);
 		}
 
@@ -711,7 +711,7 @@ namespace PopsApi
 		public void SocialListenFriendListUpdates(SocialListenFriendListUpdatesCallbackDelegate callback)
 		{
 			// Registers first so the id is valid before native code can invoke the wrapper.
-			IntPtr listenFriendListUpdatesContext = SocialListenFriendListUpdatesCallbacks.Push(callback);;
+			IntPtr listenFriendListUpdatesContext = SocialListenFriendListUpdatesCallbacks.Push(callback);
 			POPS_SocialListenFriendListUpdates(this.ctx, listenFriendListUpdatesContext, _SocialListenFriendListUpdatesCallback);
 		}
 
