@@ -694,8 +694,8 @@ namespace PopsApi
 		{
 			// The pushed delegate stays registered in the static manager so it remains reachable
 			// while native code may still call back with this id.
-			IntPtr listenPresenceContext = SocialListenPresenceCallbacks.Push(callback);
-			POPS_SocialListenPresence(this.ctx, listenPresenceContext, _SocialListenPresenceCallback);
+			IntPtr callbackId = SocialListenPresenceCallbacks.Push(callback);
+			POPS_SocialListenPresence(this.ctx, callbackId, _SocialListenPresenceCallback);
 		}
 
 		public void SocialSetPresence(SocialPresenceAvailability availability)
@@ -711,8 +711,8 @@ namespace PopsApi
 		public void SocialListenFriendListUpdates(SocialListenFriendListUpdatesCallbackDelegate callback)
 		{
 			// Registers first so the id is valid before native code can invoke the wrapper.
-			IntPtr listenFriendListUpdatesContext = SocialListenFriendListUpdatesCallbacks.Push(callback);
-			POPS_SocialListenFriendListUpdates(this.ctx, listenFriendListUpdatesContext, _SocialListenFriendListUpdatesCallback);
+			IntPtr callbackId = SocialListenFriendListUpdatesCallbacks.Push(callback);
+			POPS_SocialListenFriendListUpdates(this.ctx, callbackId, _SocialListenFriendListUpdatesCallback);
 		}
 
 		public void SocialSendMessageToRoom(string message, string roomName)
