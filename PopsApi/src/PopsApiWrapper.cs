@@ -153,7 +153,7 @@ namespace PopsApi
 		/// convention.
 		/// </summary>
 		[DllImport(POPS_API_DLL, CallingConvention = CallingConvention.Cdecl)]
-		private static extern void POPS_AccountCreate(IntPtr cxt, ref POPS_SCreateAccountDesc pDesc,
+		private static extern void POPS_AccountCreate(IntPtr ctx, ref POPS_SCreateAccountDesc pDesc,
 	                                               IntPtr pUserData, AccountCreateCallback ResultFn);
 
 		[DllImport(POPS_API_DLL, CallingConvention = CallingConvention.Cdecl)]
@@ -207,43 +207,43 @@ namespace PopsApi
 													AccountConnectCallback callback);
 
 		[DllImport(POPS_API_DLL, CallingConvention = CallingConvention.Cdecl)]
-		private static extern void POPS_AccountGetGuid(IntPtr cxt, IntPtr tokenBufferOut);
+		private static extern void POPS_AccountGetGuid(IntPtr ctx, IntPtr tokenBufferOut);
 
 		[DllImport(POPS_API_DLL, CallingConvention = CallingConvention.Cdecl)]
-		private static extern void POPS_TokenRetrieveCurrent(IntPtr cxt, IntPtr tokenBufferOut);
+		private static extern void POPS_TokenRetrieveCurrent(IntPtr ctx, IntPtr tokenBufferOut);
 
 		[DllImport(POPS_API_DLL, CallingConvention = CallingConvention.Cdecl)]
-		private static extern int POPS_TrustLevelRetrieveCurrent(IntPtr cxt);
+		private static extern int POPS_TrustLevelRetrieveCurrent(IntPtr ctx);
 
 		/// <summary>
 		/// Synchronous local removal with no callback; contrast POPS_InvalidateLoginToken, which
 		/// reports back through a callback.
 		/// </summary>
 		[DllImport(POPS_API_DLL, CallingConvention = CallingConvention.Cdecl)]
-		private static extern void POPS_RemoveLoginToken(IntPtr cxt);
+		private static extern void POPS_RemoveLoginToken(IntPtr ctx);
 
 		[DllImport(POPS_API_DLL, CallingConvention = CallingConvention.Cdecl)]
 		private static extern void POPS_InvalidateLoginToken(IntPtr ctx, IntPtr userData, InvalidateLoginTokenCallback callback);
 
 		[DllImport(POPS_API_DLL, CallingConvention = CallingConvention.Cdecl)]
-		private static extern void POPS_AccountGetDetails(IntPtr cxt, IntPtr pUserData, AccountGetDetailsCallback ResultFn);
+		private static extern void POPS_AccountGetDetails(IntPtr ctx, IntPtr pUserData, AccountGetDetailsCallback ResultFn);
 
 		[DllImport(POPS_API_DLL, CallingConvention = CallingConvention.Cdecl)]
-		private static extern void POPS_AccountResetPassword(IntPtr cxt, string email, string templateName, IntPtr pUserData, AccountResetPasswordCallback ResultFn);
+		private static extern void POPS_AccountResetPassword(IntPtr ctx, string email, string templateName, IntPtr pUserData, AccountResetPasswordCallback ResultFn);
 
 		[DllImport(POPS_API_DLL, CallingConvention = CallingConvention.Cdecl)]
-		private static extern void POPS_AccountConnections(IntPtr cxt, IntPtr pUserData, AccountConnectionsCallback ResultFn);
+		private static extern void POPS_AccountConnections(IntPtr ctx, IntPtr pUserData, AccountConnectionsCallback ResultFn);
 
 		[DllImport(POPS_API_DLL, CallingConvention = CallingConvention.Cdecl)]
-		private static extern void POPS_AccountCreateShadow(IntPtr cxt, ref POPS_SCreateShadowAccountDesc pDesc,
+		private static extern void POPS_AccountCreateShadow(IntPtr ctx, ref POPS_SCreateShadowAccountDesc pDesc,
 										IntPtr pUserData, AccountCreateCallback ResultFn);
 
 		[DllImport(POPS_API_DLL, CallingConvention = CallingConvention.Cdecl)]
-		private static extern void POPS_AccountAddCredentials(IntPtr cxt, ref POPS_SAccountAddCredentialsDesc pDesc,
+		private static extern void POPS_AccountAddCredentials(IntPtr ctx, ref POPS_SAccountAddCredentialsDesc pDesc,
 										IntPtr pUserData, AccountAddCredentialsCallback ResultFn);
 
 		[DllImport(POPS_API_DLL, CallingConvention = CallingConvention.Cdecl)]
-		private static extern void POPS_AccountAddEmail(IntPtr cxt, ref POPS_SAccountAddEmailDesc desc,
+		private static extern void POPS_AccountAddEmail(IntPtr ctx, ref POPS_SAccountAddEmailDesc desc,
 										IntPtr pUserData, AccountAddEmailCallback ResultFn);
 
 		[DllImport(POPS_API_DLL, CallingConvention = CallingConvention.Cdecl)]
