@@ -311,11 +311,11 @@ namespace PopsApi
 
 			if (result._Success == 1)
 			{
-				ModsCountResult cntReg = new ModsCountResult
+				ModsCountResult countResult = new ModsCountResult
 				{
 					count = result._Count
 				};
-				res.Result = cntReg;
+				res.Result = countResult;
 			}
 			else
 			{
