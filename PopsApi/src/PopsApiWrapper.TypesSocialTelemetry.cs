@@ -422,9 +422,9 @@ namespace PopsApi
 			/// a pointer. The marshaler cuts longer keys or values to fit, leaving room for the
 			/// terminator.
 			/// </summary>
-			[MarshalAs( UnmanagedType.ByValTStr, SizeConst = 128 )]
+			[MarshalAs( UnmanagedType.ByValTStr, SizeConst = POPS_TELEMETRY_KEYVALUE_SIZE )]
 			public string _Key;
-			[MarshalAs( UnmanagedType.ByValTStr, SizeConst = 128 )]
+			[MarshalAs( UnmanagedType.ByValTStr, SizeConst = POPS_TELEMETRY_KEYVALUE_SIZE )]
 			public string _Value;
 
 			public POPS_STelemetryData( string key, string value )
@@ -680,7 +680,7 @@ namespace PopsApi
 
 		static LogCallback extLogger = null;
 
-		static object semaphor = Guid.NewGuid();
+		static object syncRoot = Guid.NewGuid();
 		static private Dictionary<IntPtr, object> outstandingTasks = new Dictionary<IntPtr,object>();
 
 		private static CallbackManager<SocialListenStatusCallbackDelegate> SocialListenStatusCallbacks = new CallbackManager<SocialListenStatusCallbackDelegate>();
@@ -694,8 +694,8 @@ namespace PopsApi
 		{
 			// The pushed delegate stays registered in the static manager so it remains reachable
 			// while native code may still call back with this id.
-			IntPtr listenPresenceContext = SocialListenPresenceCallbacks.Push(callback); ;
-			POPS_SocialListenPresence(this.ctx, listenPresenceContext, _SocialListenPresenceCallback);
+			IntPtr callbackId = SocialListenPresenceCallbacks.Push(callback);
+			POPS_SocialListenPresence(this.ctx, callbackId, _SocialListenPresenceCallback);
 		}
 
 		public void SocialSetPresence(SocialPresenceAvailability availability)
@@ -711,8 +711,8 @@ namespace PopsApi
 		public void SocialListenFriendListUpdates(SocialListenFriendListUpdatesCallbackDelegate callback)
 		{
 			// Registers first so the id is valid before native code can invoke the wrapper.
-			IntPtr listenFriendListUpdatesContext = SocialListenFriendListUpdatesCallbacks.Push(callback);;
-			POPS_SocialListenFriendListUpdates(this.ctx, listenFriendListUpdatesContext, _SocialListenFriendListUpdatesCallback);
+			IntPtr callbackId = SocialListenFriendListUpdatesCallbacks.Push(callback);
+			POPS_SocialListenFriendListUpdates(this.ctx, callbackId, _SocialListenFriendListUpdatesCallback);
 		}
 
 		public void SocialSendMessageToRoom(string message, string roomName)
@@ -785,11 +785,11 @@ namespace PopsApi
 			// block.
 			IntPtr pDataEntriesStart = alloc.AllocHGlobal(structSize * dataEntries.Count);
 			
-			Int64 cont = 0;
+			Int64 offset = 0;
 			
 			foreach (KeyValuePair<string, string> keyValue in dataEntries)
 			{
-			    IntPtr pDataEntryCur = new IntPtr( pDataEntriesStart.ToInt64() + cont );
+			    IntPtr pDataEntryCur = new IntPtr( pDataEntriesStart.ToInt64() + offset );
 			    
 			    POPS_STelemetryData telemetryData = new POPS_STelemetryData( keyValue.Key, keyValue.Value );
 			    
@@ -799,7 +799,7 @@ namespace PopsApi
 			    
 			    // Advances by exactly one struct so each entry starts where the native array
 			    // expects the next element.
-			    cont += structSize;
+			    offset += structSize;
 			}
 			
 			return pDataEntriesStart;
@@ -811,11 +811,11 @@ namespace PopsApi
 
 			IntPtr pEntriesBegin = alloc.AllocHGlobal(structSize * telemetryEntries.Count);
 
-			Int64 cont = 0;
+			Int64 offset = 0;
 
 			foreach (TelemetryEntry entry in telemetryEntries)
 			{
-				IntPtr pEntryCur = new IntPtr(pEntriesBegin.ToInt64() + cont);
+				IntPtr pEntryCur = new IntPtr(pEntriesBegin.ToInt64() + offset);
 
 				POPS_STelemetryEntry telemetryEntry = new POPS_STelemetryEntry();
 				telemetryEntry._eventName = entry.eventName;
@@ -828,7 +828,7 @@ namespace PopsApi
 
 				Marshal.StructureToPtr(telemetryEntry, pEntryCur, false);
 
-				cont += structSize;
+				offset += structSize;
 			}
 
 			return pEntriesBegin;

@@ -13,46 +13,46 @@ namespace PopsApi
         {
             // PopTask removes the pending result for this id, so each task id completes exactly
             // once.
-            var resultPtr = (PopsApiAsyncResult)PopTask(taskId);
+            var asyncResult = (PopsApiAsyncResult)PopTask(taskId);
             if (result.success == 1)
             {
-                resultPtr.Result = true;
+                asyncResult.Result = true;
             }
             else
             {
                 //Handle Error
                 string error = Marshal.PtrToStringAnsi(result.message);
                 var exception = new ApplicationException(error);
-                resultPtr.Result = exception;
+                asyncResult.Result = exception;
             }
 
             // Result is assigned before SetCompleted, so whoever waits on completion sees the
             // final value. A failure is carried as an exception object in Result rather than
             // thrown inside the native callback.
-            resultPtr.SetCompleted();
+            asyncResult.SetCompleted();
         }
 
         private static void AchievementsGetCallbackImpl(IntPtr ctx, IntPtr pEntries, int nEntriesCount, IntPtr taskId, ref POPS_SAchievementsResult result)
         {
-            var resultPtr = (PopsApiAsyncResult)PopTask(taskId);
+            var asyncResult = (PopsApiAsyncResult)PopTask(taskId);
             if (result.success == 1)
             {
-                resultPtr.Result = IntPtrToAchievementsGetResultEntry(pEntries, nEntriesCount);
+                asyncResult.Result = IntPtrToAchievementsGetResultEntry(pEntries, nEntriesCount);
             }
             else
             {
                 //Handle Error
                 string error = Marshal.PtrToStringAnsi(result.message);
                 var exception = new ApplicationException(error);
-                resultPtr.Result = exception;
+                asyncResult.Result = exception;
             }
 
-            resultPtr.SetCompleted();
+            asyncResult.SetCompleted();
         }
 
         private static void AchievementsListCallbackImpl(IntPtr ctx, IntPtr pEntries, int nEntriesCount, IntPtr taskId, ref POPS_SAchievementsResult result)
         {
-            var resultPtr = (PopsApiAsyncResult)PopTask(taskId);
+            var asyncResult = (PopsApiAsyncResult)PopTask(taskId);
             if (result.success == 1)
             {
                 List<AchievementsListResultEntry> entries = new List<AchievementsListResultEntry>();
@@ -70,17 +70,17 @@ namespace PopsApi
                     newEntry.Name = resultEntry.name;
                     entries.Add(newEntry);
                 }
-                resultPtr.Result = entries;
+                asyncResult.Result = entries;
             }
             else
             {
                 //Handle Error
                 string error = Marshal.PtrToStringAnsi(result.message);
                 var exception = new ApplicationException(error);
-                resultPtr.Result = exception;
+                asyncResult.Result = exception;
             }
 
-            resultPtr.SetCompleted();
+            asyncResult.SetCompleted();
         }
 
 
@@ -189,7 +189,6 @@ namespace PopsApi
 
         private static string IntToExtCharArray(byte[] toConvert)
         {
-            string extConverted;
             int i = 0;
             // The scan stops at the first zero byte or at POPS_MAX_NAME bytes, whichever comes
             // first. Bytes 'a', 'b', 0 give a two-character string. The array must have at least
@@ -197,8 +196,7 @@ namespace PopsApi
             for (; i < POPS_MAX_NAME && toConvert[i] != 0; ++i)
             {
             }
-            extConverted = enc.GetString(toConvert, 0, i);
-            return extConverted;
+            return enc.GetString(toConvert, 0, i);
         }
 
         private static ICollection<AchievementDescription> IntToExtAchievementDescription(uint count, IntPtr languages, IntPtr descriptions, IntPtr titles)
@@ -209,14 +207,14 @@ namespace PopsApi
             {
                 // Languages, descriptions and titles are three parallel pointer arrays of length
                 // count, so index i of each describes the same language entry.
-                IntPtr ptrPosironLanguage = new IntPtr(languages.ToInt64() + sizeOfPointerType * i);
-                IntPtr ptrPostionDescription = new IntPtr(descriptions.ToInt64() + sizeOfPointerType * i);
-                IntPtr ptrPosistionTitle = new IntPtr(titles.ToInt64() + sizeOfPointerType * i);
+                IntPtr ptrPositionLanguage = new IntPtr(languages.ToInt64() + sizeOfPointerType * i);
+                IntPtr ptrPositionDescription = new IntPtr(descriptions.ToInt64() + sizeOfPointerType * i);
+                IntPtr ptrPositionTitle = new IntPtr(titles.ToInt64() + sizeOfPointerType * i);
 
                 AchievementDescription newAchievementDesc;
-                newAchievementDesc.Language = Marshal.PtrToStringAnsi(Marshal.ReadIntPtr(ptrPosironLanguage));
-                newAchievementDesc.Description = Marshal.PtrToStringAnsi(Marshal.ReadIntPtr(ptrPostionDescription));
-                newAchievementDesc.Title = Marshal.PtrToStringAnsi(Marshal.ReadIntPtr(ptrPosistionTitle));
+                newAchievementDesc.Language = Marshal.PtrToStringAnsi(Marshal.ReadIntPtr(ptrPositionLanguage));
+                newAchievementDesc.Description = Marshal.PtrToStringAnsi(Marshal.ReadIntPtr(ptrPositionDescription));
+                newAchievementDesc.Title = Marshal.PtrToStringAnsi(Marshal.ReadIntPtr(ptrPositionTitle));
                 achievements.Add(newAchievementDesc);
             }
 
@@ -316,7 +314,7 @@ namespace PopsApi
 
         private static void AppStatsCallbackImpl(IntPtr ctx, IntPtr taskId, IntPtr pEntries, int nEntriesCount, ref POPS_SAppStatsResult pResult)
         {
-            var resultPtr = (PopsApiAsyncResult)PopTask(taskId);
+            var asyncResult = (PopsApiAsyncResult)PopTask(taskId);
 
             if (pResult.success == 1)
             {
@@ -341,19 +339,19 @@ namespace PopsApi
                     iter = new IntPtr(iter.ToInt64() + entrySize);
                 }
 
-                resultPtr.Result = entries;
+                asyncResult.Result = entries;
             }
             else
             {
-                resultPtr.Result = new ApplicationException(Marshal.PtrToStringAnsi(pResult.message));
+                asyncResult.Result = new ApplicationException(Marshal.PtrToStringAnsi(pResult.message));
             }
             
-            resultPtr.SetCompleted();
+            asyncResult.SetCompleted();
         }
 
         private static void AppStatsGetCallbackImpl(IntPtr ctx, IntPtr taskId, IntPtr pEntries, int nEntriesCount, ref POPS_SAppStatsResult pResult)
         {
-            var resultPtr = (PopsApiAsyncResult)PopTask(taskId);
+            var asyncResult = (PopsApiAsyncResult)PopTask(taskId);
 
             if (pResult.success == 1)
             {
@@ -377,14 +375,14 @@ namespace PopsApi
                     iter = new IntPtr(iter.ToInt64() + entrySize);
                 }
                 
-                resultPtr.Result = entries;
+                asyncResult.Result = entries;
             }
             else
             {
-                resultPtr.Result = new ApplicationException(Marshal.PtrToStringAnsi(pResult.message));
+                asyncResult.Result = new ApplicationException(Marshal.PtrToStringAnsi(pResult.message));
             }
 
-            resultPtr.SetCompleted();
+            asyncResult.SetCompleted();
         }
 
         private IntPtr makeAppStatsArrayPointer(ICollection<AppStatsEntry> entries, PopsAllocator alloc)
@@ -475,10 +473,10 @@ namespace PopsApi
             PopsApiAsyncResult result = new PopsApiAsyncResult();
             var taskId = PushTask(result);
             var alloc = new PopsAllocator();
-            // Despite its name, this value is the size of one pointer, the stride of the
+            // This value is the size of one pointer, the stride of the
             // key-pointer array.
-            int numberOfArrayChars = Marshal.SizeOf(typeof(IntPtr));
-            IntPtr arrPtr = alloc.AllocHGlobal(numberOfArrayChars * entries.Count);
+            int sizeOfPointerType = Marshal.SizeOf(typeof(IntPtr));
+            IntPtr arrPtr = alloc.AllocHGlobal(sizeOfPointerType * entries.Count);
 
             int ptrOffset = 0;
 
@@ -487,7 +485,7 @@ namespace PopsApi
                 IntPtr entryPtr = new IntPtr(arrPtr.ToInt64() + ptrOffset);
                 IntPtr arrayPointer = alloc.StringToHGlobalAnsi(entry);
                 Marshal.StructureToPtr(arrayPointer, entryPtr, false);
-                ptrOffset += numberOfArrayChars;
+                ptrOffset += sizeOfPointerType;
             }
 
             POPS_AppStatsGet(ctx, arrPtr, entries.Count, Convert.ToByte(useAuthentication), taskId, _AppStatsGetCallback);
@@ -518,7 +516,7 @@ namespace PopsApi
 
         private static void FeedCallbackImpl(IntPtr returnCtx, IntPtr taskId, IntPtr feedEntries, int noOfEntries)
         {
-            var resultPtr = (PopsApiAsyncResult)PopTask(taskId);
+            var asyncResult = (PopsApiAsyncResult)PopTask(taskId);
 
             // A reply with zero entries is reported as a "no-reply" exception, so an empty feed
             // cannot be told apart from no answer.
@@ -556,15 +554,15 @@ namespace PopsApi
                     iter = new IntPtr(iter.ToInt64() + entrySize);
                 }
 
-                resultPtr.Result = entries;
+                asyncResult.Result = entries;
             }
             else
             {
                 ApplicationException exception = new ApplicationException("no-reply");
-                resultPtr.Result = exception;
+                asyncResult.Result = exception;
             }
 
-            resultPtr.SetCompleted();
+            asyncResult.SetCompleted();
         }
 
         public void SetRootPath(string path)
@@ -771,20 +769,20 @@ namespace PopsApi
 
         private static void FileStorageSaveCallbackImpl(IntPtr ctx, IntPtr taskId, ref POPS_SFileStorageResult result)
         {
-            var resultPtr = (PopsApiAsyncResult)PopTask(taskId);
+            var asyncResult = (PopsApiAsyncResult)PopTask(taskId);
             if (result._Success == 1)
             {
-                resultPtr.Result = true;
+                asyncResult.Result = true;
             }
             else
             {
                 //Handle Error
                 string error = Marshal.PtrToStringAnsi(result._pMessage);
                 var exception = new ApplicationException(error);
-                resultPtr.Result = exception;
+                asyncResult.Result = exception;
             }
 
-            resultPtr.SetCompleted();
+            asyncResult.SetCompleted();
         }
 
         public IAsyncResult BeginFileStorageUpload(string localPath, string remotePath)
@@ -804,7 +802,7 @@ namespace PopsApi
 
         private static void FileStorageUploadCallbackImpl(IntPtr ctx, IntPtr taskId, ref POPS_SFileStorageResult result)
         {
-            var resultPtr = (PopsApiAsyncResult)PopTask(taskId);
+            var asyncResult = (PopsApiAsyncResult)PopTask(taskId);
             if (result._Success == 1)
             {
                 FileInfo info = new FileInfo();
@@ -814,17 +812,17 @@ namespace PopsApi
                     info.Etag = Marshal.PtrToStringAnsi(result._pEtag);
                 }
 
-                resultPtr.Result = info;
+                asyncResult.Result = info;
             }
             else
             {
                 //Handle Error
                 string error = Marshal.PtrToStringAnsi(result._pMessage);
                 var exception = new ApplicationException(error);
-                resultPtr.Result = exception;
+                asyncResult.Result = exception;
             }
 
-            resultPtr.SetCompleted();
+            asyncResult.SetCompleted();
         }
 
         [Obsolete("Use BeginFileStorageDownload")]
@@ -844,20 +842,20 @@ namespace PopsApi
 
         private static void FileStorageReadCallbackImpl(IntPtr ctx, IntPtr taskId, ref POPS_SFileStorageResult result)
         {
-            var resultPtr = (PopsApiAsyncResult)PopTask(taskId);
+            var asyncResult = (PopsApiAsyncResult)PopTask(taskId);
             if (result._Success == 1)
             {
-                resultPtr.Result = true;
+                asyncResult.Result = true;
             }
             else
             {
                 //Handle Error
                 string error = Marshal.PtrToStringAnsi(result._pMessage);
                 var exception = new ApplicationException(error);
-                resultPtr.Result = exception;
+                asyncResult.Result = exception;
             }
 
-            resultPtr.SetCompleted();
+            asyncResult.SetCompleted();
         }
 
         public IAsyncResult BeginFileStorageDownload(string remotePath, string localPath, string ifNoneMatch)
@@ -876,7 +874,7 @@ namespace PopsApi
 
         private static void FileStorageDownloadCallbackImpl(IntPtr ctx, IntPtr taskId, ref POPS_SFileStorageResult result)
         {
-            var resultPtr = (PopsApiAsyncResult)PopTask(taskId);
+            var asyncResult = (PopsApiAsyncResult)PopTask(taskId);
             if (result._Success == 1)
             {
                 FileInfo info = new FileInfo();
@@ -885,17 +883,17 @@ namespace PopsApi
                 {
                     info.Etag = Marshal.PtrToStringAnsi(result._pEtag);
                 }
-                resultPtr.Result = info;
+                asyncResult.Result = info;
             }
             else
             {
                 //Handle Error
                 string error = Marshal.PtrToStringAnsi(result._pMessage);
                 var exception = new ApplicationException(error);
-                resultPtr.Result = exception;
+                asyncResult.Result = exception;
             }
 
-            resultPtr.SetCompleted();
+            asyncResult.SetCompleted();
         }
 
         public IAsyncResult BeginFileStorageDelete(string remotePath)
@@ -913,20 +911,20 @@ namespace PopsApi
 
         private static void FileStorageDeleteCallbackImpl(IntPtr ctx, IntPtr taskId, ref POPS_SFileStorageResult result)
         {
-            var resultPtr = (PopsApiAsyncResult)PopTask(taskId);
+            var asyncResult = (PopsApiAsyncResult)PopTask(taskId);
             if (result._Success == 1)
             {
-                resultPtr.Result = true;
+                asyncResult.Result = true;
             }
             else
             {
                 //Handle Error
                 string error = Marshal.PtrToStringAnsi(result._pMessage);
                 var exception = new ApplicationException(error);
-                resultPtr.Result = exception;
+                asyncResult.Result = exception;
             }
 
-            resultPtr.SetCompleted();
+            asyncResult.SetCompleted();
         }
 
         public IAsyncResult BeginFileStorageList()
